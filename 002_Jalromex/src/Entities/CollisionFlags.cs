@@ -1,0 +1,19 @@
+using System;
+using Jalromex.Animationery;
+using Jalromex.World;
+
+namespace Jalromex.Entities
+{
+	/// <summary>
+	/// Values are distinct bits, so groups combine, e.g. player | gold = 0x05.
+	/// </summary>
+	[Flags]
+	public enum CollisionFlags
+	{
+		none = 0x00,
+		player = 0x01,
+		block = 0x02,
+		gold = 0x04,
+		rubble = 0x08,
+	}
+}

@@ -1,0 +1,16 @@
+namespace Jalromex.UI
+{
+	// Possible UI message types
+	public enum MessageType
+	{
+		/// <summary>
+		/// None is zero, so a default MessageType is None.
+		/// </summary>
+		None,
+		WindowDragStart,
+		WindowDragEnd,
+		Close,
+		User,
+		OnResize,
+	}
+}
