@@ -1,4 +1,10 @@
 using System;
+using Tao.OpenGl;
+using Tao.Sdl;
+using SdlDotNet.Core;
+using SdlDotNet.Graphics;
+using Jalromex.Debugging;
+using Jalromex.Drawing;
 using Jalromex.Input;
 
 namespace DoomCottage
@@ -9,6 +15,8 @@ namespace DoomCottage
     /// </summary>
     class Program : Jalromex.Program
     {
+        enum Screen { Title, CutScene, Game, HighScores }
+
         public static Program Instance;
         public static DoomCottageSoundSystem Sound;
         public static Random Rand = new Random();
@@ -19,9 +27,120 @@ namespace DoomCottage
         // false while a level loads (doors open in their constructor), true in play
         public bool InGame;
 
+        TitleScreen mTitle = new TitleScreen();
+        CutScene mCutScene;
+        HighScores mHighScores;
+        Screen mScreen = Screen.Title;
+
         [STAThread]
         static void Main(string[] args)
         {
+            SetupDataPath("resources/fonts/horrorfont.fnt");
+            OpenWindow();
+            Instance = new Program();
+            Sound = new DoomCottageSoundSystem();
+            Instance.Game = new DoomCottageGame();
+            Instance.mCutScene = new CutScene();
+            Instance.mHighScores = new HighScores();
+            Instance.mTitle.Load();
+            Instance.Run();
+            Sdl.SDL_Quit();
+        }
+
+        /// <summary>
+        /// An 800x600 OpenGL window with a depth buffer, a y-down pixel projection in which a
+        /// larger z is farther, 2D textures and alpha blending.
+        /// </summary>
+        public static void OpenWindow()
+        {
+            Sdl.SDL_Init(Sdl.SDL_INIT_VIDEO | Sdl.SDL_INIT_AUDIO);
+            Sdl.SDL_GL_SetAttribute(Sdl.SDL_GL_DEPTH_SIZE, 16);
+            Sdl.SDL_GL_SetAttribute(Sdl.SDL_GL_DOUBLEBUFFER, 1);
+            Sdl.SDL_SetVideoMode(800, 600, 32, Sdl.SDL_OPENGL);
+            Sdl.SDL_WM_SetCaption("DoomCottage", "DoomCottage");
+            Sdl.SDL_ShowCursor(Sdl.SDL_DISABLE);
+            Gl.glViewport(0, 0, 800, 600);
+            Gl.glMatrixMode(Gl.GL_PROJECTION);
+            Gl.glLoadIdentity();
+            Gl.glOrtho(0, 800, 600, 0, 1000, -1000);
+            Gl.glMatrixMode(Gl.GL_MODELVIEW);
+            Gl.glLoadIdentity();
+            Gl.glEnable(Gl.GL_TEXTURE_2D);
+            Gl.glEnable(Gl.GL_BLEND);
+            Gl.glBlendFunc(Gl.GL_SRC_ALPHA, Gl.GL_ONE_MINUS_SRC_ALPHA);
+        }
+
+        void Run()
+        {
+            int lastTicks = Sdl.SDL_GetTicks();
+            while (Events.Poll())
+            {
+                int ticks = Sdl.SDL_GetTicks();
+                float timeInterval = (ticks - lastTicks) / 1000.0f;
+                lastTicks = ticks;
+
+                Keyboard.Update();
+                Mouse.Update();
+                Gl.glClearColor(0, 0, 0, 1);
+                Gl.glClear(Gl.GL_COLOR_BUFFER_BIT | Gl.GL_DEPTH_BUFFER_BIT);
+                Update(timeInterval);
+                Batcher.Instance.Flush();
+                DebugText.Render();
+                VectorRenderer.Render();
+                Video.GLSwapBuffers();
+            }
+        }
+
+        /// <summary>
+        /// Updates and draws the current screen, then moves to the next one when it is done.
+        /// </summary>
+        void Update(float timeInterval)
+        {
+            switch (mScreen)
+            {
+                case Screen.Title:
+                    mTitle.Update(timeInterval);
+                    mTitle.Draw();
+                    if (mTitle.Finished)
+                    {
+                        mTitle.PrintLoadingScreen();
+                        Game.Reset();
+                        InGame = false;
+                        Game.LoadLevel("resources/levels/cottage.xml");
+                        InGame = true;
+                        mCutScene.Reset();
+                        mScreen = Screen.CutScene;
+                    }
+                    break;
+                case Screen.CutScene:
+                    if (mCutScene.Update(timeInterval))
+                    {
+                        mScreen = Screen.Game;
+                        break;
+                    }
+                    mCutScene.Draw();
+                    break;
+                case Screen.Game:
+                    if (Game.Update(timeInterval))
+                    {
+                        mHighScores.NewHighScore(Game.Score);
+                        mHighScores.OnEntry();
+                        mScreen = Screen.HighScores;
+                        break;
+                    }
+                    Game.Draw();
+                    break;
+                case Screen.HighScores:
+                    if (mHighScores.Update(timeInterval))
+                    {
+                        mHighScores.OnExit();
+                        mTitle.Restart();
+                        mScreen = Screen.Title;
+                        break;
+                    }
+                    mHighScores.Draw();
+                    break;
+            }
         }
     }
 }
