@@ -4,7 +4,6 @@ using Tao.Sdl;
 using SdlDotNet.Core;
 using SdlDotNet.Graphics;
 using Jalromex.Debugging;
-using Jalromex.Drawing;
 using Jalromex.Input;
 
 namespace DoomCottage
@@ -84,7 +83,6 @@ namespace DoomCottage
                 Gl.glClearColor(0, 0, 0, 1);
                 Gl.glClear(Gl.GL_COLOR_BUFFER_BIT | Gl.GL_DEPTH_BUFFER_BIT);
                 Update(timeInterval);
-                Batcher.Instance.Flush();
                 DebugText.Render();
                 VectorRenderer.Render();
                 Video.GLSwapBuffers();
