@@ -1,5 +1,4 @@
 using Jalromex.World;
-using Jalromex.Resources;
 
 namespace Jalromex.Editors
 {

@@ -50,7 +50,7 @@ namespace Jalromex.Editors
                         if (mouse.RButtonJustPressed)
                         {
                             mSelectedEntity = i;
-                            Manager.SendMessage(this, null, MessageType.User, (int)MapEditAction.EntityCreation, 0, mEntities[i]);
+                            Manager.SendMessage(this, null, MessageType.User, (int)MapEditor.MapEditorMessages.SpriteViewer, 0, mEntities[i]);
                             result = true;
                         }
                     }

@@ -6,8 +6,6 @@ using SdlDotNet.Audio;
 using Jalromex.UI;
 using Jalromex.Input;
 using Jalromex.World;
-using Jalromex.Main;
-using Jalromex.Resources;
 
 namespace Jalromex.Editors
 {
@@ -204,7 +202,7 @@ namespace Jalromex.Editors
                         mPinTileX = mMouseTileX;
                         mPinTileY = mMouseTileY;
 
-                        Manager.SendMessage(this, null, MessageType.User, (int)MapEditAction.TileSetEdit, mouse.LButtonHeld? (int)EditType.Additive: (int)EditType.Erase, new Rectangle(mMouseTileX, mMouseTileY, pinOffsetX, pinOffsetY));
+                        Manager.SendMessage(this, null, MessageType.User, (int)MapEditor.MapEditorMessages.TileViewer, mouse.LButtonHeld? (int)MapEditor.MapTileSetWindowMessages.SetCollision: (int)MapEditor.MapTileSetWindowMessages.UnsetCollision, new Rectangle(mMouseTileX, mMouseTileY, pinOffsetX, pinOffsetY));
                         return true;
                     }
                     else if (!mouse.RButtonHeld && !mouse.LButtonHeld)
@@ -212,7 +210,7 @@ namespace Jalromex.Editors
                         mStealFocus = false;
                         // Releasing both buttons closes the collision stroke so the edits can be
                         // grouped.
-                        Manager.SendMessage(this, null, MessageType.User, (int)MapEditAction.TileSetEdit, (int)EditType.CollisionEnd, mTileRect);
+                        Manager.SendMessage(this, null, MessageType.User, (int)MapEditor.MapEditorMessages.TileViewer, (int)MapEditor.MapTileSetWindowMessages.CollisionDrawingEnd, mTileRect);
                         mTileRect.X = -1;
                     }
                 }
@@ -250,7 +248,7 @@ namespace Jalromex.Editors
                         mStealFocus = false;
                         // On release the selected rectangle is sent as a normal tile pick and the
                         // highlight is cleared.
-                        Manager.SendMessage(this, null, MessageType.User, (int)MapEditAction.TileSetEdit, (int)EditType.Normal, mTileRect);
+                        Manager.SendMessage(this, null, MessageType.User, (int)MapEditor.MapEditorMessages.TileViewer, (int)MapEditor.MapTileSetWindowMessages.GrabTiles, mTileRect);
                         mTileRect.X = -1;
                     }
                 }
@@ -274,9 +272,9 @@ namespace Jalromex.Editors
                     {
                         // A collision stroke is opened before its first edit, so the start message
                         // must go first.
-                        Manager.SendMessage(this, null, MessageType.User, (int)MapEditAction.TileSetEdit, (int)EditType.CollisionStart, new Rectangle(mMouseTileX, mMouseTileY, pinOffsetX, pinOffsetY));
+                        Manager.SendMessage(this, null, MessageType.User, (int)MapEditor.MapEditorMessages.TileViewer, (int)MapEditor.MapTileSetWindowMessages.CollisionDrawingStart, new Rectangle(mMouseTileX, mMouseTileY, pinOffsetX, pinOffsetY));
 
-                        Manager.SendMessage(this, null, MessageType.User, (int)MapEditAction.TileSetEdit, mouse.LButtonJustPressed ? (int)EditType.Additive : (int)EditType.Erase, new Rectangle(mMouseTileX, mMouseTileY, pinOffsetX, pinOffsetY));
+                        Manager.SendMessage(this, null, MessageType.User, (int)MapEditor.MapEditorMessages.TileViewer, mouse.LButtonJustPressed ? (int)MapEditor.MapTileSetWindowMessages.SetCollision : (int)MapEditor.MapTileSetWindowMessages.UnsetCollision, new Rectangle(mMouseTileX, mMouseTileY, pinOffsetX, pinOffsetY));
 
                         mPinTileX = mMouseTileX;
                         mPinTileY = mMouseTileY;

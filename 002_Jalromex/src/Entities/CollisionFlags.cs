@@ -10,10 +10,17 @@ namespace Jalromex.Entities
 	[Flags]
 	public enum CollisionFlags
 	{
-		none = 0x00,
+		None = 0x00,
 		player = 0x01,
 		block = 0x02,
 		gold = 0x04,
 		rubble = 0x08,
+		Dynamic = 0x10,
+		Projectile = 0x20,
+		Scenery = 0x40,
+		Furniture = 0x80,
+		Tile = 0x100,
+		Entities = Dynamic | Scenery | Furniture,
+		COL_SOLID = Scenery | Furniture,
 	}
 }

@@ -1,9 +1,6 @@
 using Jalromex.Drawing;
 using Jalromex.Entities;
-using Jalromex.Entities.Players;
-using Jalromex.Entities.Enemies;
 using Jalromex.World;
-using Jalromex.Entities.Curtain;
 
 namespace Jalromex.Entities
 {

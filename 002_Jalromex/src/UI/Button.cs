@@ -94,7 +94,7 @@ namespace Jalromex.UI
         {
             mPressed = true;
 
-            if (mData.OnPressedMessage != MessageType.MessageType_None)
+            if (mData.OnPressedMessage != MessageType.None)
             {
                 Manager.SendMessage(this, mData.Parent, mData.OnPressedMessage,
                                    mData.OnPressedMessageData1,
@@ -111,7 +111,7 @@ namespace Jalromex.UI
         {
             mPressed = false;
 
-            if (mData.OnReleasedMessage != MessageType.MessageType_None)
+            if (mData.OnReleasedMessage != MessageType.None)
             {
                 Manager.SendMessage(this, mData.Parent, mData.OnReleasedMessage,
                                    mData.OnReleasedMessageData1,

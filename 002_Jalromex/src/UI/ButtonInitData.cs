@@ -34,12 +34,12 @@ namespace Jalromex.UI
         /// </summary>
         bool mText;
         /// <summary>
-        /// MessageType_None sends nothing on release.
+        /// None sends nothing on release.
         /// </summary>
         MessageType mOnReleasedMessage;
         string mTextResource;
         /// <summary>
-        /// MessageType_None sends nothing on press.
+        /// None sends nothing on press.
         /// </summary>
         MessageType mOnPressedMessage;
 

@@ -4,7 +4,6 @@ using System.Drawing;
 using Jalromex.Input;
 using SdlDotNet.Input;
 using System.IO;
-using Jalromex.Main;
 namespace Jalromex.UI
 {
     public class FileDialogInitData : WindowInitData

@@ -152,12 +152,12 @@ namespace Jalromex.UI
         /// </summary>
         protected virtual void StartMask(System.Drawing.Rectangle maskRect)
         {
-            Tao.OpenGl.Gl.glColorMask(0, 0, 0, 0);
+            Tao.OpenGl.Gl.glColorMask(false, false, false, false);
             Tao.OpenGl.Gl.glEnable(Tao.OpenGl.Gl.GL_DEPTH_TEST);
             Tao.OpenGl.Gl.glDepthFunc(Tao.OpenGl.Gl.GL_ALWAYS);
             // Unbinds any texture so the mask quads are drawn untextured.
             Tao.OpenGl.Gl.glBindTexture(Tao.OpenGl.Gl.GL_TEXTURE_2D, 0);
-            Tao.OpenGl.Gl.glDepthMask(Tao.OpenGl.Gl.GL_TRUE);
+            Tao.OpenGl.Gl.glDepthMask(true);
 
             Tao.OpenGl.Gl.glBegin(Tao.OpenGl.Gl.GL_QUADS);
             Tao.OpenGl.Gl.glColor4f(1, 1, 1, 1);
@@ -173,8 +173,8 @@ namespace Jalromex.UI
             Tao.OpenGl.Gl.glEnd();
 
             Tao.OpenGl.Gl.glColor4f(1, 1, 1, 1);
-            Tao.OpenGl.Gl.glColorMask(1, 1, 1, 1);
-            Tao.OpenGl.Gl.glDepthMask(Tao.OpenGl.Gl.GL_FALSE);
+            Tao.OpenGl.Gl.glColorMask(true, true, true, true);
+            Tao.OpenGl.Gl.glDepthMask(false);
             Tao.OpenGl.Gl.glEnable(Tao.OpenGl.Gl.GL_DEPTH_TEST);
             Tao.OpenGl.Gl.glDepthFunc(Tao.OpenGl.Gl.GL_LESS);
         }

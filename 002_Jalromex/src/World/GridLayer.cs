@@ -20,9 +20,7 @@ namespace Jalromex.World
         private int mWidth;
         private int mHeight;
         private List<Trigger> mTriggers = new List<Trigger>();
-        private List<Entity> mEntities = new List<Entity>();
-        private List<Entity> mDeferredAdditions = new List<Entity>();
-        private List<Entity> mDeferredDeletions = new List<Entity>();
+        private Jalromex.Core.DeferredList<Entity> mEntities = new Jalromex.Core.DeferredList<Entity>();
 
         private YSortEntity mYSortEntity = new YSortEntity();
 
@@ -92,9 +90,9 @@ namespace Jalromex.World
         /// Deferred adds and removals are queued so the entity list can change while it is being
         /// enumerated in Update or UpdateCollision; ProcessDeferred applies them afterwards.
         /// </summary>
-        public void AddEntityDeferred(Entity entity) { mDeferredAdditions.Add(entity); }
+        public void AddEntityDeferred(Entity entity) { mEntities.AddDeferred(entity); }
         public void RemoveEntity(Entity entity) { mEntities.Remove(entity); }
-        public void RemoveEntityDeferred(Entity entity) { mDeferredDeletions.Add(entity); }
+        public void RemoveEntityDeferred(Entity entity) { mEntities.RemoveDeferred(entity); }
 
         private struct ListGenerationParameters
         {
@@ -1023,17 +1021,7 @@ namespace Jalromex.World
         /// </summary>
         public void ProcessDeferred()
         {
-            if (mDeferredAdditions.Count > 0)
-            {
-                mEntities.AddRange(mDeferredAdditions);
-                mDeferredAdditions.Clear();
-            }
-
-            foreach (Entity entity in mDeferredDeletions)
-            {
-                mEntities.Remove(entity);
-            }
-            mDeferredDeletions.Clear();
+            mEntities.ProcessDeferred();
         }
 
 
@@ -1369,12 +1357,12 @@ namespace Jalromex.World
         private void StartMask(Rectangle screenRect)
         {
             // Start Masking
-            Gl.glColorMask(Gl.GL_FALSE, Gl.GL_FALSE, Gl.GL_FALSE, Gl.GL_FALSE);
+            Gl.glColorMask(false, false, false, false);
             Gl.glEnable(Gl.GL_DEPTH_TEST);
             Gl.glDepthFunc(Gl.GL_ALWAYS);
 
             Gl.glBindTexture(Gl.GL_TEXTURE_2D, 0);
-            Gl.glDepthMask(Gl.GL_TRUE);
+            Gl.glDepthMask(true);
             Gl.glBegin(Gl.GL_QUADS);
             // Draw over whole screen
             Gl.glColor4f(1, 1, 1, 1);
@@ -1395,8 +1383,8 @@ namespace Jalromex.World
 
             // Colour writes come back on and depth writes go off, so tiles and entities drawn
             // later test against the mask without overwriting it.
-            Gl.glColorMask(Gl.GL_TRUE, Gl.GL_TRUE, Gl.GL_TRUE, Gl.GL_TRUE);
-            Gl.glDepthMask(Gl.GL_FALSE);
+            Gl.glColorMask(true, true, true, true);
+            Gl.glDepthMask(false);
             Gl.glEnable(Gl.GL_DEPTH_TEST);
             Gl.glDepthFunc(Gl.GL_LESS);
         }

@@ -370,7 +370,7 @@ namespace Jalromex.World
 				mDefaultTileData[i].mFlipY = false;
 				mDefaultTileData[i].mHealth = 3;
 				mDefaultTileData[i].mRotation = 0;
-				mDefaultTileData[i].mSolid = (i == 1) ? LevelTile.SolidEdges.ALL : LevelTile.SolidEdges.NONE;
+				mDefaultTileData[i].mSolid = (i == 1) ? LevelTile.SolidEdges.All : LevelTile.SolidEdges.None;
 				mDefaultTileData[i].mTimer = 0;
 				mDefaultTileData[i].mIndex = i;
 			}

@@ -131,12 +131,7 @@ namespace Jalromex.UI.Legacy
                 {
                     if ( mDisplayList[i] != null )
                     {
-                        checkRect.X      = mDimensions.X + 4 ;
-                        // Row i sits mListSpacing pixels below row i-1. This layout must match the
-                        // row positions Draw uses, or hits and highlights will not line up.
-                        checkRect.Y      = mDimensions.Y + mHeaderSize + mListSpacing * i ;
-                        checkRect.Height = mFont.LineHeight ;
-                        checkRect.Width  = mFont.GetStringWidth( mDisplayList[i] ) ;
+                        checkRect = RowRect( mFont, mDisplayList[i], mDimensions.X + 4, mDimensions.Y + mHeaderSize, mListSpacing, i ) ;
 
                         if ( RectContains( checkRect, mouse_x, mouse_y ) )
                         {
@@ -350,10 +345,31 @@ namespace Jalromex.UI.Legacy
             }
         }
 
-        protected bool RectContains( Rectangle rect, int x, int y )
+        public static bool RectContains( Rectangle rect, int x, int y )
         {
             // Edges are exclusive, so a point exactly on the border is outside.
             return ( x > rect.Left && x < rect.Right && y > rect.Top && y < rect.Bottom ) ;
+        }
+
+        /// <summary>
+        /// Row i of a list whose first row is at (x, top) sits spacing pixels below row i-1; it is
+        /// one line tall and as wide as its text. Hits and drawing both use it, so they line up.
+        /// </summary>
+        public static Rectangle RowRect( BitmapFont font, string text, int x, int top, int spacing, int i )
+        {
+            return new Rectangle( x, top + spacing * i, font.GetStringWidthNoFormatting( text ), font.LineHeight ) ;
+        }
+
+        /// <summary>
+        /// A highlighted row gets the box behind it and a drop shadow.
+        /// </summary>
+        public static void DrawRow( GraphicBox box, BitmapFont font, string text, Rectangle row, Color color, bool highlight )
+        {
+            if ( highlight )
+            {
+                box.Draw( row, Color.LightGray ) ;
+            }
+            font.PrintString( text, row.X, row.Y, color, highlight ) ;
         }
 
         /// <summary>
@@ -421,21 +437,7 @@ namespace Jalromex.UI.Legacy
             {
                 if ( mDisplayList[counter] != null )
                 {
-                    if ( mHighlight == counter )
-                    {
-                        Rectangle checkRect = new Rectangle() ;
-                        checkRect.X      = mDimensions.X + 4 ;
-                        checkRect.Y      = mDimensions.Y + mHeaderSize + mListSpacing * counter ;
-                        checkRect.Height = mFont.LineHeight ;
-                        checkRect.Width  = mFont.GetStringWidth( mDisplayList[counter] ) ;
-
-                        mBackgroundBox.Draw( checkRect, Color.LightGray ) ;
-                        mFont.PrintString( mDisplayList[counter], mDimensions.X + 4, actualY, mDisplayListColors[counter], true) ;
-                    }
-                    else
-                    {
-                        mFont.PrintString( mDisplayList[counter], mDimensions.X + 4, actualY, mDisplayListColors[counter]) ;
-                    }
+                    DrawRow( mBackgroundBox, mFont, mDisplayList[counter], RowRect( mFont, mDisplayList[counter], mDimensions.X + 4, begin, mListSpacing, counter ), mDisplayListColors[counter], mHighlight == counter ) ;
                     
                     // Only non-null rows advance the draw position.
                     actualY += mListSpacing ;
