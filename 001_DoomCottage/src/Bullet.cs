@@ -178,7 +178,7 @@ namespace DoomCottage
                 {
     		        endPos.X += signX;
 		            collided = false;
-                    testCollision = Dynamic.CollisionType.kNone;
+                    testCollision = Dynamic.CollisionType.None;
 		            if (CheckObjects == true)
 		            {
                         // X is tested before Y on X-major moves, so a corner hit counts as a side
@@ -204,7 +204,7 @@ namespace DoomCottage
 		            }
                     endPos.Y += signY;
                     collided = false;
-                    testCollision = Dynamic.CollisionType.kNone;
+                    testCollision = Dynamic.CollisionType.None;
                     if (CheckObjects == true)
                     {
                         Dynamic Object = Objects.GetAtPoint(endPos, this, CollidesWith);
@@ -229,7 +229,7 @@ namespace DoomCottage
                 {
                     endPos.Y += signY;
                     collided = false;
-                    testCollision = Dynamic.CollisionType.kNone;
+                    testCollision = Dynamic.CollisionType.None;
                     if (CheckObjects == true)
                     {
                         Dynamic Object = Objects.GetAtPoint(endPos, this, CollidesWith);
@@ -251,7 +251,7 @@ namespace DoomCottage
                     }
                     endPos.X += signX;
                     collided = false;
-                    testCollision = Dynamic.CollisionType.kNone;
+                    testCollision = Dynamic.CollisionType.None;
                     if (CheckObjects == true)
                     {
                         Dynamic Object = Objects.GetAtPoint(endPos, this, CollidesWith);
@@ -309,7 +309,7 @@ namespace DoomCottage
                 }
                 CollidedWith.Add(obj);
                 collided = true;
-                testCollision = Dynamic.CollisionType.kFull;
+                testCollision = Dynamic.CollisionType.Object;
             }
         }
     }

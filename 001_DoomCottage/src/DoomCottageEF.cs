@@ -2,9 +2,7 @@ using System;
 using Jalromex;
 using Jalromex.Entities;
 using Jalromex.Animationery;
-using Jalromex.Tiling;
 using Jalromex.World;
-using Jalromex.Particleistics;
 using SdlDotNet.Graphics;
 using SdlDotNet.Core;
 

@@ -159,7 +159,7 @@ namespace DoomCottage
                         {
                             col = true;
                             CollidedWith.Add(dyn);
-                            colTest = CollisionType.Entity1;
+                            colTest = CollisionType.Object;
                         }
                     }
 
@@ -179,14 +179,14 @@ namespace DoomCottage
                             collisionR = colTest;
                         }
 
-                        // SlideX zeroes the blocked axis step for the remaining iterations, and
-                        // StopX ends the test at the first hit.
-                        if (instruction == CollisionTestType.SlideX)
+                        // Stop zeroes the blocked axis step for the remaining iterations, and
+                        // First ends the test at the first hit.
+                        if (instruction == CollisionTestType.Stop)
                         {
                             xvel = 0;
                         }
 
-                        if (instruction == CollisionTestType.StopX)
+                        if (instruction == CollisionTestType.First)
                         {
                             return currentPos;
                         }
@@ -206,7 +206,7 @@ namespace DoomCottage
                         {
                             col = true;
                             CollidedWith.Add(dyn);
-                            colTest = CollisionType.Entity1;
+                            colTest = CollisionType.Object;
                         }
                     }
 
@@ -224,12 +224,12 @@ namespace DoomCottage
                             collisionD = colTest;
                         }
 
-                        if (instruction == CollisionTestType.SlideX)
+                        if (instruction == CollisionTestType.Stop)
                         {
                             yvel = 0;
                         }
 
-                        if (instruction == CollisionTestType.StopX)
+                        if (instruction == CollisionTestType.First)
                         {
                             return currentPos;
                         }
@@ -251,7 +251,7 @@ namespace DoomCottage
                         {
                             col = true;
                             CollidedWith.Add(dyn);
-                            colTest = CollisionType.Entity1;
+                            colTest = CollisionType.Object;
                         }
                     }
 
@@ -269,12 +269,12 @@ namespace DoomCottage
                             collisionD = colTest;
                         }
 
-                        if (instruction == CollisionTestType.SlideX)
+                        if (instruction == CollisionTestType.Stop)
                         {
                             yvel = 0;
                         }
 
-                        if (instruction == CollisionTestType.StopX)
+                        if (instruction == CollisionTestType.First)
                         {
                             return currentPos;
                         }
@@ -294,7 +294,7 @@ namespace DoomCottage
                         {
                             col = true;
                             CollidedWith.Add(dyn);
-                            colTest = CollisionType.Entity1;
+                            colTest = CollisionType.Object;
                         }
                     }
 
@@ -312,12 +312,12 @@ namespace DoomCottage
                             collisionR = colTest;
                         }
 
-                        if (instruction == CollisionTestType.SlideX)
+                        if (instruction == CollisionTestType.Stop)
                         {
                             xvel = 0;
                         }
 
-                        if (instruction == CollisionTestType.StopX)
+                        if (instruction == CollisionTestType.First)
                         {
                             return currentPos;
                         }
@@ -612,7 +612,7 @@ namespace DoomCottage
                     }
                 }
                 collided = true;
-                testCollision = CollisionType.Entity1;
+                testCollision = CollisionType.Object;
             }            
         }
     }

@@ -10,7 +10,6 @@ using SdlDotNet.Input;
 using Jalromex.Animationery;
 using Jalromex.Debugging;
 using Jalromex.Input;
-using Jalromex.CollisionDetection;
 
 namespace DoomCottage
 {

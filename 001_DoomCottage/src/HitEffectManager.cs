@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Jalromex.Entities;
 using Jalromex.Animationery;
-using Jalromex.CollisionDetection;
 using Jalromex.World;
 using SdlDotNet.Core;
 

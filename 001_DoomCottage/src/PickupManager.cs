@@ -76,12 +76,12 @@ namespace DoomCottage
                     {
                         switch (mPickups[mSliceCounter].PickupType)
                         {
-                            case PickupType.AMMO:
+                            case PickupType.Shot:
                                 {
                                     DoomCottageGame.Player.Ammo += 3;
                                     break;
                                 }
-                            // Any type other than AMMO counts as planks.
+                            // Any type other than Shot counts as planks.
                             default:
                                 {
                                     DoomCottageGame.Player.Planks += 3;

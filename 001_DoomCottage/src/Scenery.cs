@@ -309,7 +309,7 @@ namespace DoomCottage
             {
                 for (int i = 0; i < mAmmo; i++)
                 {
-                    Vector v;
+                    Vector v = new Vector();
 
                     // Random launch velocity: X and Y in -15 to 15, Z upward in 10 to 50.
                     v.X = (float)((Program.Rand.NextDouble() - 0.5) * 30);
@@ -321,7 +321,7 @@ namespace DoomCottage
 
                 for (int i = 0; i < mPlanks; i++)
                 {
-                    Vector v;
+                    Vector v = new Vector();
 
                     v.X = (float)((Program.Rand.NextDouble() - 0.5) * 30);
                     v.Y = (float)((Program.Rand.NextDouble() - 0.5) * 30);

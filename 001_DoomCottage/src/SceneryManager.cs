@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Jalromex;
 using Jalromex.Entities;
 using Jalromex.Animationery;
-using Jalromex.Tiling;
 using Tao.OpenGl;
 using SdlDotNet.Core;
 

@@ -1,6 +1,5 @@
 using Jalromex;
 using Jalromex.Entities;
-using Jalromex.Tiling;
 using SdlDotNet.Core;
 using SdlDotNet.Graphics;
 
