@@ -220,6 +220,8 @@ namespace DoomCottage
             mWave = 0;
             mDoomTimer = 0;
             mFurnitureDropTimer = 0;
+            mPaused = false;
+            mPauseMenu.Reset();
 
             mHud.Reset();
         }
