@@ -4,6 +4,7 @@ using Tao.Sdl;
 using SdlDotNet.Core;
 using SdlDotNet.Graphics;
 using Jalromex.Debugging;
+using Jalromex.Editors;
 using Jalromex.Input;
 
 namespace DoomCottage
@@ -14,7 +15,7 @@ namespace DoomCottage
     /// </summary>
     class Program : Jalromex.Program
     {
-        enum Screen { Title, CutScene, Game, HighScores }
+        enum Screen { Title, CutScene, Game, HighScores, MapEditor, AnimationEditor }
 
         public static Program Instance;
         public static DoomCottageSoundSystem Sound;
@@ -30,6 +31,8 @@ namespace DoomCottage
         CutScene mCutScene;
         HighScores mHighScores;
         Screen mScreen = Screen.Title;
+        MapEditor mMapEditor;
+        AnimationEditor mAnimationEditor;
 
         [STAThread]
         static void Main(string[] args)
@@ -42,6 +45,18 @@ namespace DoomCottage
             Instance.mCutScene = new CutScene();
             Instance.mHighScores = new HighScores();
             Instance.mTitle.Load();
+            // "mapeditor" or "animationeditor" runs that editor in the same window and loop.
+            if (args.Length > 0 && args[0] == "mapeditor")
+            {
+                Instance.mMapEditor = new MapEditor(new DoomCottageEF(DoomCottageGame.ObjectCollision));
+                Instance.mScreen = Screen.MapEditor;
+            }
+            else if (args.Length > 0 && args[0] == "animationeditor")
+            {
+                Instance.mAnimationEditor = new AnimationEditor();
+                Instance.mAnimationEditor.LoadResources();
+                Instance.mScreen = Screen.AnimationEditor;
+            }
             Instance.Run();
             Sdl.SDL_Quit();
         }
@@ -137,6 +152,14 @@ namespace DoomCottage
                         break;
                     }
                     mHighScores.Draw();
+                    break;
+                case Screen.MapEditor:
+                    mMapEditor.Update(timeInterval);
+                    mMapEditor.Draw();
+                    break;
+                case Screen.AnimationEditor:
+                    mAnimationEditor.Update();
+                    mAnimationEditor.Draw();
                     break;
             }
         }
