@@ -57,13 +57,16 @@ namespace DoomCottage
                 Instance.mAnimationEditor.LoadResources();
                 Instance.mScreen = Screen.AnimationEditor;
             }
+            // the game draws its own cursor, the editors use the system's
+            if (Instance.mScreen == Screen.Title)
+                Sdl.SDL_ShowCursor(Sdl.SDL_DISABLE);
             Instance.Run();
             Sdl.SDL_Quit();
         }
 
         /// <summary>
         /// An 800x600 OpenGL window with a depth buffer, a y-down pixel projection in which a
-        /// larger z is farther, 2D textures and alpha blending.
+        /// larger z is farther, 2D textures and alpha blending. Tests open it too.
         /// </summary>
         public static void OpenWindow()
         {
@@ -72,7 +75,6 @@ namespace DoomCottage
             Sdl.SDL_GL_SetAttribute(Sdl.SDL_GL_DOUBLEBUFFER, 1);
             Sdl.SDL_SetVideoMode(800, 600, 32, Sdl.SDL_OPENGL);
             Sdl.SDL_WM_SetCaption("DoomCottage", "DoomCottage");
-            Sdl.SDL_ShowCursor(Sdl.SDL_DISABLE);
             Gl.glViewport(0, 0, 800, 600);
             Gl.glMatrixMode(Gl.GL_PROJECTION);
             Gl.glLoadIdentity();
