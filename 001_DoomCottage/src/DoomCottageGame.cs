@@ -10,7 +10,6 @@ using SdlDotNet.Input;
 using Jalromex.Animationery;
 using Jalromex.Debugging;
 using Jalromex.Input;
-using Jalromex.CollisionDetection;
 
 namespace DoomCottage
 {
@@ -221,6 +220,8 @@ namespace DoomCottage
             mWave = 0;
             mDoomTimer = 0;
             mFurnitureDropTimer = 0;
+            mPaused = false;
+            mPauseMenu.Reset();
 
             mHud.Reset();
         }
