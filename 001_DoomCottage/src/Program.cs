@@ -4,6 +4,7 @@ using Tao.Sdl;
 using SdlDotNet.Core;
 using SdlDotNet.Graphics;
 using Jalromex.Debugging;
+using Jalromex.Drawing;
 using Jalromex.Editors;
 using Jalromex.Input;
 
@@ -39,6 +40,7 @@ namespace DoomCottage
         {
             SetupDataPath("resources/fonts/horrorfont.fnt");
             OpenWindow();
+            DebugText.Init(new BitmapFont("resources/fonts/debugfont.fnt"));
             Instance = new Program();
             Sound = new DoomCottageSoundSystem();
             Instance.Game = new DoomCottageGame();
