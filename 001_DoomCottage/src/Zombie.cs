@@ -103,6 +103,9 @@ namespace DoomCottage
             mCurrentAnimation.Play();
         }
 
+        /// <summary>
+        /// Readies a pooled zombie to walk in; the spawner's MakeDecision gives it its heading.
+        /// </summary>
         public override void Reset()
         {
             mDead = false;
@@ -114,7 +117,7 @@ namespace DoomCottage
             mAttackTimer = 0;
             mSoundTimer = (float)(Program.Rand.NextDouble() * 10);
             mPosition.Z = 0;
-            mStateMachine.Reset("idle");
+            mStateMachine.Reset("move");
         }
 
         public bool IsMoving()
