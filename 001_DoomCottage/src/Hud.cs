@@ -46,6 +46,7 @@ namespace DoomCottage
             mT2Y = 400;
             mTimer = 0;
             mExtraCounter = 0;
+            mCounters.Clear();
             mFlashTimer = 0;
             mFlash = false;
         }
