@@ -73,9 +73,9 @@ namespace Jalromex.Editors
 		
 		public void LoadResources()
 		{
-			mButtons = new GLSprite( new Surface( Program.DataPath + "Resources/Bitmaps/UI/AnimEditorButtons.png" ));
+			mButtons = new GLSprite( new Surface( Program.DataPath + "resources/bitmaps/ui/animeditorbuttons.png" ));
 			XmlDocument lDoc = new XmlDocument();
-			lDoc.Load( Program.DataPath + "Resources/XML/Editors/AnimationEditorButtonTooltips.xml" );
+			lDoc.Load( Program.DataPath + "resources/xml/editors/animationeditorbuttontooltips.xml" );
 			XmlNodeList lNodes = lDoc.GetElementsByTagName( "tooltip" );
 			mButtonTooltips = new String[lNodes.Count];
 			mButtonPressed = new bool[lNodes.Count];
@@ -452,7 +452,7 @@ namespace Jalromex.Editors
 				{
 					if ( mFileList == null )
 					{
-						mFileList = new FileList( "Resources/Animations/", "*.xml", mTooltipBox, mFont, new Rectangle( 220, 220, 220, 220 ), "Resources/Bitmaps/UI/raisedboxbar.png" );
+						mFileList = new FileList( "resources/animations/", "*.xml", mTooltipBox, mFont, new Rectangle( 220, 220, 220, 220 ), "resources/bitmaps/ui/raisedboxbar.png" );
 					}
 					else
 					{
@@ -467,7 +467,7 @@ namespace Jalromex.Editors
 				{
 					if ( mFileList == null )
 					{
-						mFileList = new FileList( "Resources/Bitmaps/", "*", mTooltipBox, mFont, new Rectangle( 220, 220, 220, 220 ), "Resources/Bitmaps/UI/raisedboxbar.png" );
+						mFileList = new FileList( "resources/bitmaps/", "*", mTooltipBox, mFont, new Rectangle( 220, 220, 220, 220 ), "resources/bitmaps/ui/raisedboxbar.png" );
 					}
 					else
 					{
@@ -893,7 +893,7 @@ namespace Jalromex.Editors
 					{
 						if ( mTextEntry.Finished )
 						{
-							mAnimation.Save( "Resources//Animations//" + mTextEntry.Result );
+							mAnimation.Save( "resources/animations/" + mTextEntry.Result );
 							mTextEntry = null;
 							finished = true;
 						}

@@ -24,7 +24,7 @@ namespace Jalromex.UI.Legacy
             if ( mSelected != -1 )
             {
                 // The text is the displayed text, which may be shortened with "...", and folder
-                // entries keep their leading backslash.
+                // entries keep their leading slash.
                 mTextEntryDialog.Result = mDisplayList[mSelected] ;
             }
         }

@@ -56,17 +56,15 @@ namespace Jalromex.UI.Legacy
         /// </summary>
         public bool             Finished { get { return ( mResult != null ) ; } }
         /// <summary>
-        /// The chosen file is given relative to the data folder, joined with a backslash. For
-        /// example, a path of "maps" and a pick of "a.txt" give "maps\a.txt".
+        /// The chosen file is given relative to the data folder, joined with a slash. For
+        /// example, a path of "maps" and a pick of "a.txt" give "maps/a.txt".
         /// </summary>
-        public string           Result { get { return String.Format( "{0}\\{1}", mPath, mResult ) ;} }
+        public string           Result { get { return String.Format( "{0}/{1}", mPath, mResult ) ;} }
 
         public FileList( string path, string mask, GraphicBox box, BitmapFont font, Rectangle dimensions, string scrollBarFileName )
         {
 
-            // Forward slashes become backslashes so that the "..\\" handling and LastIndexOf('\\')
-            // in Update can find the folder separators.
-            mPath              = path.Replace('/','\\') ;
+            mPath              = path ;
             mMask              = mask ;
             mBackgroundBox     = box ;
             mFont              = font ;
@@ -150,21 +148,21 @@ namespace Jalromex.UI.Legacy
                                     {
                                         // Going up from a single-level path leads to the data
                                         // folder root, shown as the empty path.
-                                        if ( !mPath.Contains("\\") )
+                                        if ( !mPath.Contains("/") )
                                         {
                                             mPath = "" ;
                                         }
                                         else
                                         {
-                                            mPath = mPath.Substring( 0, mPath.LastIndexOf('\\') ) ;
+                                            mPath = mPath.Substring( 0, mPath.LastIndexOf('/') ) ;
                                         }
 
                                         Populate( mPath, mMask ) ;
                                     }
                                     else
                                     {
-                                        // Folder names keep their leading backslash from Populate,
-                                        // so appending one gives "a" + "\b" = "a\b".
+                                        // Folder names keep their leading slash from Populate,
+                                        // so appending one gives "a" + "/b" = "a/b".
                                         mPath += mDisplayList[i] ;
                                         Populate( mPath, mMask ) ;
                                     }
@@ -239,7 +237,7 @@ namespace Jalromex.UI.Legacy
                 // Removes the absolute prefix so that only the name is shown. A leading separator
                 // is then dropped from file names, but not from folder names.
                 fileList[i] = fileList[i].Remove(0, realPath.Length) ;
-                if(fileList[i].StartsWith("\\")) fileList[i]=fileList[i].Substring(1);
+                if(fileList[i].StartsWith("/")) fileList[i]=fileList[i].Substring(1);
             }
             mFileList = fileList.ToArray() ;
 
