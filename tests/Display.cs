@@ -15,7 +15,7 @@ namespace Tests
     public class DisplayCollection : ICollectionFixture<Display> { }
 
     /// <summary>
-    /// One SDL OpenGL window of 800x600 per test process, for tests in the "Display" collection
+    /// One SDL OpenGL window of 800x600 per test process, opened as the program opens it, for tests in the "Display" collection
     /// (DISPLAY and SDL_AUDIODRIVER come from the environment). A GL context is current only on
     /// the thread that made it, so Run does the work on the window's own thread.
     /// </summary>
@@ -30,8 +30,9 @@ namespace Tests
             thread.Start();
             Run(() =>
             {
-                if (Sdl.SDL_Init(Sdl.SDL_INIT_VIDEO) != 0 || Sdl.SDL_SetVideoMode(800, 600, 0, Sdl.SDL_OPENGL) == IntPtr.Zero)
+                if (Sdl.SDL_Init(Sdl.SDL_INIT_VIDEO) != 0)
                     throw new InvalidOperationException(Sdl.SDL_GetError());
+                DoomCottage.Program.OpenWindow();
             });
         }
 
