@@ -56,7 +56,6 @@ namespace Tests
                 Directory.CreateDirectory(Path.GetDirectoryName(file));
                 File.Copy(Path.Combine(Shipped, file), file);
             }
-            Program.OpenWindow();
             mEditor = new AnimationEditor();
             mEditor.LoadResources();
             Tick();
