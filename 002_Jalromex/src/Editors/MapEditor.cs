@@ -208,12 +208,12 @@ namespace Jalromex.Editors
 
 			mUI = new Jalromex.UI.UI(new Rectangle(0, 0, 800, 600), mFont);
 
-			mTooltipBox = new GraphicBox("Resources/bitmaps/ui/raisedbox.png", 3);
+			mTooltipBox = new GraphicBox("resources/bitmaps/ui/raisedbox.png", 3);
 			mUI.SetBaseWindowImage(mTooltipBox);
 			GraphicBox baseButtonPressedImage = new GraphicBox("resources/bitmaps/ui/pressedbox.png", 3);
 			mUI.SetBaseButtonImage(mTooltipBox);
 			mUI.SetBaseButtonPressedImage(baseButtonPressedImage);
-			mDragBox = new GraphicBox("Resources/bitmaps/ui/lineborder.png", 2);
+			mDragBox = new GraphicBox("resources/bitmaps/ui/lineborder.png", 2);
 			mDrawLayer.SetSize(1, 1);
 			CreateUI();
 		}
@@ -1105,28 +1105,28 @@ namespace Jalromex.Editors
 			{
 				case ButtonID.LoadMap:
 				{
-					string fdpath = "Resources/levels";
+					string fdpath = "resources/levels";
 					string fdmask = "*.xml";
 					CreateFileDialog(fdpath, fdmask, MapEditorFileDialogOperations.LoadMap);
 					break;
 				}
 				case ButtonID.LoadTileset:
 				{
-					string fdpath = "Resources/bitmaps/tilesets";
+					string fdpath = "resources/bitmaps/tilesets";
 					string fdmask = "*.tileset";
 					CreateFileDialog(fdpath, fdmask, MapEditorFileDialogOperations.LoadTileSet);
 					break;
 				}
 				case ButtonID.TilesetBitmap:
 				{
-					string fdpath = "Resources/bitmaps/tilesets";
+					string fdpath = "resources/bitmaps/tilesets";
 					string fdmask = "*.*";
 					CreateFileDialog(fdpath, fdmask, MapEditorFileDialogOperations.NewTileSet);
 					break;
 				}
 				case ButtonID.SaveMap:
 				{
-					string fdpath = "Resources/levels";
+					string fdpath = "resources/levels";
 					string fdmask = "*.xml";
 					CreateFileDialog(fdpath, fdmask, MapEditorFileDialogOperations.SaveMap);
 					break;
@@ -1169,7 +1169,7 @@ namespace Jalromex.Editors
 				}
 				case ButtonID.SaveTileset:
 				{
-					string fdpath = "Resources/levels";
+					string fdpath = "resources/levels";
 					string fdmask = "*.tileset";
 					CreateFileDialog(fdpath, fdmask, MapEditorFileDialogOperations.SaveTileSet);
 					break;

@@ -59,9 +59,9 @@ namespace Jalromex.UI
     {
         public string Result
         {
-            // The path joins the current folder and the typed name with a backslash, relative to
+            // The path joins the current folder and the typed name with a slash, relative to
             // the data path.
-            get { return mData.BasePath + '\\' + mTextEntryWidget.Text; }
+            get { return mData.BasePath + '/' + mTextEntryWidget.Text; }
         }
         private FileDialogInitData mData;
 
@@ -129,17 +129,17 @@ namespace Jalromex.UI
                     string f = Manager.Font.Deformat(mTextWidget.Result);
                     mTextWidget.Deselect();
 
-                    // Going up trims the last backslash part of the base path; with no backslash
+                    // Going up trims the last slash part of the base path; with no slash
                     // left it returns to the data root.
-                    if (f == "..\\")
+                    if (f == "../")
                     {
-                        if (!mData.BasePath.Contains(@"\"))
+                        if (!mData.BasePath.Contains("/"))
                         {
                             mData.BasePath = "";
                         }
                         else
                         {
-                            mData.BasePath = mData.BasePath.Substring(0, mData.BasePath.LastIndexOf('\\'));
+                            mData.BasePath = mData.BasePath.Substring(0, mData.BasePath.LastIndexOf('/'));
                         }
                         
                         Populate();
@@ -184,7 +184,7 @@ namespace Jalromex.UI
                 // Entries come back as full paths and are cut to names relative to the current
                 // folder.
                 func[i] = func[i].Remove(0, path.Length);
-                if (func[i].StartsWith(@"\"))
+                if (func[i].StartsWith("/"))
                     func[i] = func[i].Substring(1);
             }
             mFileList.AddRange(func);
@@ -196,7 +196,7 @@ namespace Jalromex.UI
             if (mDirectoryList.Count > 0)
             {
                 // Only the first folder is checked for the version control folder.
-                if (mDirectoryList[0].Contains(@"\.svn")) { mDirectoryList.Remove(mDirectoryList[0]); }
+                if (mDirectoryList[0].Contains("/.svn")) { mDirectoryList.Remove(mDirectoryList[0]); }
             }
 
             for (int i = 0; i < mDirectoryList.Count; i++)
@@ -207,7 +207,7 @@ namespace Jalromex.UI
             // An up entry is offered whenever the path is longer than one character.
             if (path.Length > 1)
             {
-                mDirectoryList.Insert(0, @"..\");
+                mDirectoryList.Insert(0, "../");
             }
             for (int i = 0; i < mDirectoryList.Count; i++)
             {
