@@ -135,7 +135,7 @@ namespace Jalromex.UI
                     {
                         if (!mData.BasePath.Contains("/"))
                         {
-                            mData.BasePath = "";
+                            mData.BasePath = ".";
                         }
                         else
                         {
