@@ -150,7 +150,7 @@ namespace Jalromex.Editors
 		private int mClickX, mClickY;
 		private int mPaintGridX, mPaintGridY;
 		private GridLayer mDrawLayer = new GridLayer(null);
-		private Rectangle mCopyRect2 = new Rectangle();
+		private Rectangle mCopyRect2 = new Rectangle(-1, -1, 0, 0);
 		private GraphicBox mDragBox;
 		
 		
