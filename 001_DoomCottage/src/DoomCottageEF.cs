@@ -50,6 +50,7 @@ namespace DoomCottage
                 {
                     EI_Scenery data = new EI_Scenery();
                     data.Ammo = SceneryTypes[offsetedType].mAmmo;
+                    data.Planks = SceneryTypes[offsetedType].mPlanks;
                     data.AnimFilename = SceneryTypes[offsetedType].mFilename;
                     data.Health = SceneryTypes[offsetedType].mHealth;
                     data.mHeight = SceneryTypes[offsetedType].mHeight;
