@@ -16,7 +16,7 @@ namespace DoomCottage
     /// </summary>
     class Program : Jalromex.Program
     {
-        enum Screen { Title, CutScene, Game, HighScores, MapEditor, AnimationEditor }
+        internal enum Screen { Title, CutScene, Game, HighScores, MapEditor, AnimationEditor }
 
         public static Program Instance;
         public static DoomCottageSoundSystem Sound;
@@ -28,10 +28,10 @@ namespace DoomCottage
         // false while a level loads (doors open in their constructor), true in play
         public bool InGame;
 
-        TitleScreen mTitle = new TitleScreen();
-        CutScene mCutScene;
-        HighScores mHighScores;
-        Screen mScreen = Screen.Title;
+        internal TitleScreen mTitle = new TitleScreen();
+        internal CutScene mCutScene;
+        internal HighScores mHighScores;
+        internal Screen mScreen = Screen.Title;
         MapEditor mMapEditor;
         AnimationEditor mAnimationEditor;
 
@@ -111,7 +111,7 @@ namespace DoomCottage
         /// <summary>
         /// Updates and draws the current screen, then moves to the next one when it is done.
         /// </summary>
-        void Update(float timeInterval)
+        internal void Update(float timeInterval)
         {
             switch (mScreen)
             {
