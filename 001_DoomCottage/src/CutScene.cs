@@ -332,7 +332,7 @@ namespace DoomCottage
                 }
             }
 
-            if (mSubStage == 4)
+            if (mSubStage >= 4)
             {
                 mSubStage = 0;
                 NextStage();
