@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using Jalromex.Animationery;
 using Jalromex.Entities;
 using Jalromex.World;
 using System.Drawing;
@@ -21,6 +23,73 @@ namespace DoomCottage
             : base(type, id, initData)
         {
 
+        }
+
+        // The animated entities (player, zombies) play animations by name, face a direction on the
+        // ground and are drawn mirrored when it points left.
+        protected Dictionary<string, Animation> mAnims = new Dictionary<string, Animation>();
+        protected Animation mCurrentAnimation;
+        protected Vector mFacing = new Vector(0, 1, 0);
+
+        public Animation CurrentAnimation
+        {
+            get { return mCurrentAnimation; }
+        }
+
+        public Vector Facing
+        {
+            get { return mFacing; }
+        }
+
+        /// <summary>
+        /// Loads resources/animations/NAME-ANIM (NAME being the entity's name) once; the states
+        /// ask for some twice.
+        /// </summary>
+        public void AddAnim(string anim)
+        {
+            if (mAnims.ContainsKey(anim))
+                return;
+
+            Animation animation = new Animation();
+            animation.CopyFrom(AnimationResourceHandler.GetAnimation("resources/animations/" + mName + "-" + anim));
+            mAnims.Add(anim, animation);
+        }
+
+        public void PlayAnim(string anim)
+        {
+            PlayAnim(anim, true);
+        }
+
+        /// <summary>
+        /// Without restart, the animation already playing goes on.
+        /// </summary>
+        public void PlayAnim(string anim, bool restart)
+        {
+            if (!restart && mCurrentAnimation == mAnims[anim])
+                return;
+
+            mCurrentAnimation = mAnims[anim];
+            mCurrentAnimation.Reset();
+            mCurrentAnimation.Play();
+        }
+
+        /// <summary>
+        /// Faces the target on the ground; a target underfoot leaves the facing as it is.
+        /// </summary>
+        protected void Face(Vector target)
+        {
+            Vector dir = target - Position;
+            dir.Z = 0;
+            if (dir.Length > 0.0001f)
+            {
+                dir.Normalize();
+                mFacing = dir;
+            }
+        }
+
+        protected void DrawAnim(int screenX, int screenY, float zoom, Color color)
+        {
+            mCurrentAnimation.DrawScaledBatcher(screenX, screenY, mCurrentAnimation.CurrentFrame, null, zoom, mFacing.X < 0, false, color);
         }
 
         public virtual Vector GetCentreV()

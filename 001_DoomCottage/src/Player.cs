@@ -1,8 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.Drawing;
 using Jalromex.AI;
-using Jalromex.Animationery;
 using Jalromex.Entities;
 using Jalromex.World;
 using SdlDotNet.Core;
@@ -16,11 +14,6 @@ namespace DoomCottage
     public class Player : DoomCottageEntity
     {
         FiniteStateMachine mFSM = new FiniteStateMachine();
-        Dictionary<string, Animation> mAnims = new Dictionary<string, Animation>();
-        Animation mCurrentAnim;
-        string mCurrentAnimName;
-
-        Vector mFacing = new Vector(0, 1, 0);
         Vector mTarget = new Vector();
         Vector mFireTarget = new Vector();
         bool mFireWanted = false;
@@ -55,41 +48,6 @@ namespace DoomCottage
             mFSM.AddState(new PlayerStateMove(this, "move"));
             mFSM.AddState(new PlayerStateAttack(this, "attack"));
             mFSM.Reset("idle");
-        }
-
-        public void AddAnim(string name)
-        {
-            Animation anim = new Animation();
-            anim.CopyFrom(AnimationResourceHandler.GetAnimation("resources/animations/player-" + name));
-            mAnims[name] = anim;
-        }
-
-        public void PlayAnim(string name)
-        {
-            PlayAnim(name, true);
-        }
-
-        public void PlayAnim(string name, bool restart)
-        {
-            if (!restart && name == mCurrentAnimName)
-            {
-                return;
-            }
-
-            mCurrentAnimName = name;
-            mCurrentAnim = mAnims[name];
-            mCurrentAnim.Reset();
-            mCurrentAnim.Play();
-        }
-
-        public Animation CurrentAnimation
-        {
-            get { return mCurrentAnim; }
-        }
-
-        public Vector Facing
-        {
-            get { return mFacing; }
         }
 
         public Vector Target
@@ -209,13 +167,7 @@ namespace DoomCottage
         {
             if (mFireWanted && mReloadTimer <= 0 && mAmmo > 0)
             {
-                Vector dir = mFireTarget - mPosition;
-                dir.Z = 0;
-                if (dir.Length > 0.0001f)
-                {
-                    dir.Normalize();
-                    mFacing = dir;
-                }
+                Face(mFireTarget);
 
                 mFSM.Transition("attack");
 
@@ -291,19 +243,16 @@ namespace DoomCottage
             // The walking direction becomes the facing before the states pick their animation.
             if (mFSM.GetCurrentStateName() != "attack" && DistanceToTarget > 2)
             {
-                Vector dir = mTarget - mPosition;
-                dir.Z = 0;
-                dir.Normalize();
-                mFacing = dir;
+                Face(mTarget);
             }
 
-            mCurrentAnim.Update((int)(TimeInterval * 1000));
+            mCurrentAnimation.Update((int)(TimeInterval * 1000));
             mFSM.Update(TimeInterval);
         }
 
         public override void Draw(int screenX, int screenY, float zoom, Color color)
         {
-            mCurrentAnim.DrawScaledBatcher(screenX, screenY, mCurrentAnim.CurrentFrame, null, zoom, mFacing.X < 0, false, color);
+            DrawAnim(screenX, screenY, zoom, color);
         }
     }
 }

@@ -1,8 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.Drawing;
 using Jalromex.AI;
-using Jalromex.Animationery;
 using Jalromex.Entities;
 using Jalromex.World;
 using SdlDotNet.Core;
@@ -20,9 +18,6 @@ namespace DoomCottage
         public Scenery mLastCollidedScenery = null;
 
         FiniteStateMachine mStateMachine = new FiniteStateMachine();
-        Dictionary<string, Animation> mAnims = new Dictionary<string, Animation>();
-        Animation mCurrentAnimation;
-        Vector mFacing = new Vector(0, 1, 0);
         bool mDead = false;
         bool mDrawInPreDraw = false;
         int mHealth;
@@ -42,6 +37,7 @@ namespace DoomCottage
         public Zombie(int type, int id, EI_Dynamic initData)
             : base(type, id, initData)
         {
+            mName = "zombie";
             CollisionFlags = CollisionFlags.Dynamic;
             CollidesWith = CollisionFlags.Scenery;
 
@@ -65,42 +61,6 @@ namespace DoomCottage
             {
                 return mDead;
             }
-        }
-
-        public Vector Facing
-        {
-            get
-            {
-                return mFacing;
-            }
-        }
-
-        public Animation CurrentAnimation
-        {
-            get
-            {
-                return mCurrentAnimation;
-            }
-        }
-
-        /// <summary>
-        /// Loads resources/animations/zombie-NAME once; the states ask for some names twice.
-        /// </summary>
-        public void AddAnim(string name)
-        {
-            if (mAnims.ContainsKey(name))
-                return;
-
-            Animation anim = new Animation();
-            anim.CopyFrom(AnimationResourceHandler.GetAnimation("resources/animations/zombie-" + name));
-            mAnims.Add(name, anim);
-        }
-
-        public void PlayAnim(string name)
-        {
-            mCurrentAnimation = mAnims[name];
-            mCurrentAnimation.Reset();
-            mCurrentAnimation.Play();
         }
 
         /// <summary>
@@ -230,17 +190,6 @@ namespace DoomCottage
         {
             return mLastCollidedScenery != null && mLastCollidedScenery.Active && !mLastCollidedScenery.Passable &&
                 (mLastCollidedScenery.GetCentreV() - Position).Length < cReach;
-        }
-
-        private void Face(Vector target)
-        {
-            Vector dir = target - Position;
-            dir.Z = 0;
-            if (dir.Length > 0.0001f)
-            {
-                dir.Normalize();
-                mFacing = dir;
-            }
         }
 
         /// <summary>
@@ -376,12 +325,6 @@ namespace DoomCottage
         {
             if (!mDrawInPreDraw)
                 DrawAnim(screenX, screenY, zoom, color);
-        }
-
-        // The right-facing animations are mirrored for the left.
-        private void DrawAnim(int screenX, int screenY, float zoom, Color color)
-        {
-            mCurrentAnimation.DrawScaledBatcher(screenX, screenY, mCurrentAnimation.CurrentFrame, null, zoom, mFacing.X < 0, false, color);
         }
     }
 }
