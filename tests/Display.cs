@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Concurrent;
+using System.IO;
 using System.Runtime.ExceptionServices;
 using System.Threading;
+using DoomCottage;
 using Tao.Sdl;
 using Xunit;
 
@@ -54,6 +56,28 @@ namespace Tests
             }
             if (error != null)
                 ExceptionDispatchInfo.Capture(error).Throw();
+        }
+
+        /// <summary>
+        /// The game on the shipped level, started as Program starts it, with the game's folder as
+        /// the data root. One game serves the process (it builds a pool of 500 zombies); each call
+        /// resets it and loads the level again.
+        /// </summary>
+        public static DoomCottageGame StartGame()
+        {
+            Environment.CurrentDirectory = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../001_DoomCottage"));
+            if (Program.Instance == null)
+            {
+                Program.Instance = new Program();
+                Program.Sound = new DoomCottageSoundSystem();
+                Program.Instance.Game = new DoomCottageGame();
+            }
+            DoomCottageGame game = Program.Instance.Game;
+            game.Reset();
+            Program.Instance.InGame = false;
+            game.LoadLevel("resources/levels/cottage.xml");
+            Program.Instance.InGame = true;
+            return game;
         }
 
         public void Dispose()

@@ -1,7 +1,4 @@
 using System;
-using System.IO;
-using System.Runtime.CompilerServices;
-using System.Runtime.InteropServices;
 using DoomCottage;
 using SdlDotNet.Input;
 using Xunit;
@@ -16,16 +13,6 @@ namespace Tests
         public PauseMenuTests(Display display)
         {
             mDisplay = display;
-        }
-
-        // SDL's own key state array, which KeyboardState copies on every Update.
-        [DllImport("libSDL-1.2.so.0")]
-        static extern IntPtr SDL_GetKeyState(out int numkeys);
-
-        static void SetKey(Key key, bool down)
-        {
-            int numkeys;
-            Marshal.WriteByte(SDL_GetKeyState(out numkeys), (int)key, (byte)(down ? 1 : 0));
         }
 
         /// <summary>
@@ -46,15 +33,10 @@ namespace Tests
         /// </summary>
         static bool Tap(DoomCottageGame game, Key key)
         {
-            SetKey(key, true);
+            Input.KeyDown(key);
             Frame(game);
-            SetKey(key, false);
+            Input.KeyUp(key);
             return Frame(game);
-        }
-
-        static string GameFolder([CallerFilePath] string source = "")
-        {
-            return Path.Combine(Path.GetDirectoryName(source), "../001_DoomCottage");
         }
 
         [Fact]
@@ -62,39 +44,23 @@ namespace Tests
         {
             mDisplay.Run(() =>
             {
-                string previous = Environment.CurrentDirectory;
-                Environment.CurrentDirectory = GameFolder();
-                try
-                {
-                    Program.Instance = new Program();
-                    if (Program.Sound == null)
-                        Program.Sound = new DoomCottageSoundSystem();
-                    DoomCottageGame game = new DoomCottageGame();
-                    Program.Instance.Game = game;
-                    game.Reset();
-                    game.LoadLevel("resources/levels/cottage.xml");
-                    Program.Instance.InGame = true;
+                DoomCottageGame game = Display.StartGame();
 
-                    Tap(game, Key.Escape);
-                    Assert.True(game.mPaused);
-                    Tap(game, Key.Escape);
-                    Assert.False(game.mPaused);
+                Tap(game, Key.Escape);
+                Assert.True(game.mPaused);
+                Tap(game, Key.Escape);
+                Assert.False(game.mPaused);
 
-                    // Esc on the instructions goes back to the menu; from there it resumes.
-                    Tap(game, Key.I);
-                    Assert.True(game.mPaused);
-                    Tap(game, Key.Escape);
-                    Assert.True(game.mPaused);
+                // Esc on the instructions goes back to the menu; from there it resumes.
+                Tap(game, Key.I);
+                Assert.True(game.mPaused);
+                Tap(game, Key.Escape);
+                Assert.True(game.mPaused);
 
-                    // resume, instructions, quit
-                    Tap(game, Key.DownArrow);
-                    Tap(game, Key.DownArrow);
-                    Assert.True(Tap(game, Key.Return));
-                }
-                finally
-                {
-                    Environment.CurrentDirectory = previous;
-                }
+                // resume, instructions, quit
+                Tap(game, Key.DownArrow);
+                Tap(game, Key.DownArrow);
+                Assert.True(Tap(game, Key.Return));
             });
         }
     }

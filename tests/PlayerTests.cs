@@ -3,7 +3,6 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using DoomCottage;
 using Jalromex.Input;
 using Jalromex.World;
@@ -27,11 +26,6 @@ namespace Tests
             mDisplay = display;
         }
 
-        static string GameFolder([CallerFilePath] string source = "")
-        {
-            return Path.Combine(Path.GetDirectoryName(source), "../001_DoomCottage");
-        }
-
         /// <summary>
         /// Starts the game on the shipped level, as Program does, and lets the camera settle on
         /// the player.
@@ -40,27 +34,10 @@ namespace Tests
         {
             mDisplay.Run(() =>
             {
-                string previous = Environment.CurrentDirectory;
-                Environment.CurrentDirectory = GameFolder();
-                try
-                {
-                    Program.Instance = new Program();
-                    if (Program.Sound == null)
-                        Program.Sound = new DoomCottageSoundSystem();
-                    DoomCottageGame game = new DoomCottageGame();
-                    Program.Instance.Game = game;
-                    game.Reset();
-                    Program.Instance.InGame = false;
-                    game.LoadLevel("resources/levels/cottage.xml");
-                    Program.Instance.InGame = true;
-                    for (int i = 0; i < 30; i++)
-                        Frame(game, false, false, DoomCottageGame.Player.Position.X, DoomCottageGame.Player.Position.Y);
-                    test(game, DoomCottageGame.Player);
-                }
-                finally
-                {
-                    Environment.CurrentDirectory = previous;
-                }
+                DoomCottageGame game = Display.StartGame();
+                for (int i = 0; i < 30; i++)
+                    Frame(game, false, false, DoomCottageGame.Player.Position.X, DoomCottageGame.Player.Position.Y);
+                test(game, DoomCottageGame.Player);
             });
         }
 

@@ -30,19 +30,8 @@ namespace Tests
         /// </summary>
         static DoomCottageGame StartGame()
         {
-            Environment.CurrentDirectory = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../001_DoomCottage"));
-            if (Program.Instance == null)
-            {
-                Program.Instance = new Program();
-                Program.Sound = new DoomCottageSoundSystem();
-                Program.Instance.Game = new DoomCottageGame();
-            }
             Program.Rand = new Random(1);
-            DoomCottageGame game = Program.Instance.Game;
-            game.Reset();
-            Program.Instance.InGame = false;
-            game.LoadLevel("resources/levels/cottage.xml");
-            Program.Instance.InGame = true;
+            DoomCottageGame game = Display.StartGame();
             game.mWaveCountdown = 1000;
             return game;
         }
