@@ -13,7 +13,8 @@ namespace DoomCottage
     public class Pickup : DoomCottageEntity
     {
         PickupType mPickupType;
-        static Animation mRefAnim;
+        // One animation for all pickups, one frame per PickupType.
+        Animation mAnim = AnimationResourceHandler.GetAnimation("resources/animations/pickups");
 
         public PickupType PickupType
         {
@@ -23,12 +24,6 @@ namespace DoomCottage
         public Pickup(int type, int id, EI_Dynamic initData)
             : base(type, id, initData)
         {
-            // One animation for all pickups, one frame per PickupType.
-            if (mRefAnim == null)
-            {
-                mRefAnim = new Animation();
-                mRefAnim.Load("resources/animations/pickups");
-            }
         }
 
         public void Spawn(Vector position, Vector velocity, PickupType type)
@@ -65,7 +60,7 @@ namespace DoomCottage
 
         public override void Draw(int screenX, int screenY, float zoom, Color color)
         {
-            mRefAnim.DrawScaledBatcher(screenX, screenY - (int)(mPosition.Z * zoom), (int)mPickupType, null, zoom, false, false, color);
+            mAnim.DrawScaledBatcher(screenX, screenY - (int)(mPosition.Z * zoom), (int)mPickupType, null, zoom, false, false, color);
         }
 
         /// <summary>
