@@ -428,7 +428,6 @@ namespace Jalromex.UI.Legacy
             }
             
             int begin   = mDimensions.Y + mHeaderSize ;
-            int actualY = begin ;
             int counter = 0 ;
 
             for ( counter = 0 ; counter < mDisplayList.Length; counter++ )
@@ -436,9 +435,6 @@ namespace Jalromex.UI.Legacy
                 if ( mDisplayList[counter] != null )
                 {
                     DrawRow( mBackgroundBox, mFont, mDisplayList[counter], RowRect( mFont, mDisplayList[counter], mDimensions.X + 4, begin, mListSpacing, counter ), mDisplayListColors[counter], mHighlight == counter ) ;
-                    
-                    // Only non-null rows advance the draw position.
-                    actualY += mListSpacing ;
                 }
             }
 
