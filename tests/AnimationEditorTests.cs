@@ -1,10 +1,8 @@
 using System;
-using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using DoomCottage;
 using Jalromex.Animationery;
 using Jalromex.Debugging;
@@ -23,7 +21,6 @@ namespace Tests
     [Collection("Display")]
     public class AnimationEditorTests
     {
-        static readonly string Shipped = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../001_DoomCottage"));
 
         readonly Display mDisplay;
         AnimationEditor mEditor;
@@ -54,7 +51,7 @@ namespace Tests
             foreach (string file in files.Concat(textures.Select(t => "resources/bitmaps/anims/" + t + ".png")))
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(file));
-                File.Copy(Path.Combine(Shipped, file), file);
+                File.Copy(Path.Combine(WorkDir.Game, file), file);
             }
             mEditor = new AnimationEditor();
             mEditor.LoadResources();
@@ -73,13 +70,7 @@ namespace Tests
         // Sends the X event, waits until SDL has it, then lets the editor see it.
         void Send(string xdotool, Func<bool> arrived)
         {
-            Process.Start("xdotool", xdotool).WaitForExit();
-            for (int i = 0; i < 400 && !arrived(); i++)
-            {
-                Thread.Sleep(5);
-                Events.Poll();
-            }
-            Assert.True(arrived(), "xdotool " + xdotool);
+            Input.Send(xdotool, arrived);
             Tick();
         }
 

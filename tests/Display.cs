@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Concurrent;
-using System.IO;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using DoomCottage;
@@ -65,7 +64,7 @@ namespace Tests
         /// </summary>
         public static DoomCottageGame StartGame()
         {
-            Environment.CurrentDirectory = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../001_DoomCottage"));
+            Environment.CurrentDirectory = WorkDir.Game;
             if (Program.Instance == null)
             {
                 Program.Instance = new Program();

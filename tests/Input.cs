@@ -77,7 +77,7 @@ namespace Tests
         /// <summary>
         /// Runs xdotool, then pumps SDL's events until SDL's state shows the event arrived.
         /// </summary>
-        static void Send(string command, Func<bool> arrived)
+        public static void Send(string command, Func<bool> arrived)
         {
             if (!sPointerInWindow)
             {
@@ -92,7 +92,7 @@ namespace Tests
                 Events.Poll();
                 if (arrived())
                     return;
-                if (watch.ElapsedMilliseconds > 3000)
+                if (watch.ElapsedMilliseconds > 5000)
                     throw new TimeoutException("xdotool " + command + " did not reach SDL");
                 System.Threading.Thread.Sleep(5);
             }

@@ -25,6 +25,26 @@ namespace Tests
         }
 
         /// <summary>
+        /// The game's folder: the data root of the shipped data.
+        /// </summary>
+        public static readonly string Game = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../001_DoomCottage"));
+
+        /// <summary>
+        /// Copies the game's shipped resources folder into the current folder, so that a test may
+        /// write over it.
+        /// </summary>
+        public static void CopyGameData()
+        {
+            string resources = Path.Combine(Game, "resources");
+            foreach (string file in Directory.GetFiles(resources, "*", SearchOption.AllDirectories))
+            {
+                string copy = Path.Combine("resources", file.Substring(resources.Length + 1));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy);
+            }
+        }
+
+        /// <summary>
         /// Writes a white 24-bit BMP, which SDL_image reads.
         /// </summary>
         public static void WriteBmp(string file, int width, int height)
