@@ -184,17 +184,46 @@ namespace Tests
         }
 
         [Fact]
-        public void FurnitureLandingOnAZombieKillsIt()
+        public void AZombieOutsideTheWallCannotHurtThePlayerJustInside()
         {
             mDisplay.Run(() =>
             {
                 DoomCottageGame game = StartGame();
-                Scenery piece = SceneryManager.Furniture[0];
-                Zombie z = Spawn(game, piece.X + 8, piece.Y - 4);
+                Player player = DoomCottageGame.Player;
+                player.Position = new Vector(142, 303, 0);
+                Spawn(game, 125, 301);
 
-                piece.Drop();
+                Step(game, 6);
+
+                Assert.Equal(1, player.mHealth);
+            });
+        }
+
+        [Fact]
+        public void FurnitureDropsAfterSixtySecondsIntoTheLevelAndLandsOnAZombieButLeavesTheCarriedPiece()
+        {
+            mDisplay.Run(() =>
+            {
+                DoomCottageGame game = StartGame();
+                Player player = DoomCottageGame.Player;
+                // carried, as the game makes a piece the player picks up
+                Scenery chair = SceneryManager.Furniture[0];
+                chair.Active = false;
+                player.CarriedScenery = chair;
+                int pieces = SceneryManager.Furniture.Count;
+
+                for (float t = 0; t < 61 && SceneryManager.Furniture.Count == pieces; t += Dt)
+                    game.Update(Dt);
+                Scenery piece = SceneryManager.Furniture.Last();
+                Assert.NotSame(chair, piece);
+                Assert.Same(chair, player.CarriedScenery);
+                Assert.Equal(1, game.Level.Grid.Layer(0).Entities.Count(e => e == piece));
+
+                // It falls for about 56 frames; the zombie comes under it just before it lands.
+                Step(game, 1);
+                Zombie z = Spawn(game, piece.X + 8, piece.Y - 4);
                 for (int i = 0; i < 200 && !z.Dead; i++)
-                    piece.Update(Dt);
+                    game.Update(Dt);
 
                 Assert.True(z.Dead);
                 Assert.Equal(1, game.Zombo);

@@ -340,6 +340,9 @@ namespace DoomCottage
                     int wy = 10 + (Program.Rand.Next() % 14);
                     GridLayer layer0 = mLevel.Grid.Layer(0); 
                     Scenery s = mEF.CreateEntitySetId(20 + (Program.Rand.Next() % 10), 0, wx * layer0.TileSet.TileWidth, wy * layer0.TileSet.TileHeight, true, layer0) as Scenery;
+                    // A pool piece the level never placed is not in the layer yet; a smashed one still is.
+                    if (!layer0.Entities.Contains(s))
+                        layer0.AddEntity(s);
                     bool loop = false;
                     // Slides the piece 16 pixels right, wrapping to the next row and back to the
                     // top, until it overlaps no other furniture. If no free spot exists in that

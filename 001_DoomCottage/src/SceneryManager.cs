@@ -102,7 +102,8 @@ namespace DoomCottage
         {
             foreach (Scenery s in mFurniturePool)
             {
-                if (!s.Active)
+                // The carried piece is inactive too, but it stays the player's.
+                if (!s.Active && (DoomCottageGame.Player == null || s != DoomCottageGame.Player.CarriedScenery))
                 {
                     s.Active = true;
                     s.Type = type;

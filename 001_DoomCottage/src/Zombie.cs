@@ -271,7 +271,7 @@ namespace DoomCottage
         }
 
         /// <summary>
-        /// About once a second hurts the player within reach, else hits the barricade it walked
+        /// About once a second hurts the player within reach whom it can see, else hits the barricade it walked
         /// into until that breaks.
         /// </summary>
         private void Attack(float TimeInterval)
@@ -283,7 +283,7 @@ namespace DoomCottage
             Player player = DoomCottageGame.Player;
             Vector toPlayer = player.Position - Position;
             toPlayer.Z = 0;
-            if (!player.Dead && toPlayer.Length < cReach)
+            if (!player.Dead && mCanSeePlayer && toPlayer.Length < cReach)
             {
                 mAttackTimer = (float)(0.5 + Program.Rand.NextDouble());
                 Face(player.Position);
