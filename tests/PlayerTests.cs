@@ -107,6 +107,16 @@ namespace Tests
         }
 
         [Fact]
+        public void TheGameRunsOnALevelWithoutScenery()
+        {
+            Play((game, player) =>
+            {
+                SceneryManager.Scenery.Clear();
+                Frame(game, false, false, player.Position.X, player.Position.Y);
+            });
+        }
+
+        [Fact]
         public void RightButtonShootsAShellThatKnocksAZombieBackAndNothingWithoutAmmo()
         {
             Play((game, player) =>

@@ -16,7 +16,7 @@ namespace DoomCottage
         /// </summary>
         public static Animation GetAnimation(string filename)
         {
-            if (filename.EndsWith(".xml") == false)
+            if (filename.ToLower().EndsWith(".xml") == false)
             {
                 filename += ".xml";
             }

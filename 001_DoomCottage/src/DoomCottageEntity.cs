@@ -582,9 +582,7 @@ namespace DoomCottage
                     if (collision)
                     {
                         Dynamic dyn = Objects.GetAtPoint(currentPos, objectToIgnore, CollidesWith);
-                        // The starting Position's Z is passed, not the stepped Z, so the scenery
-                        // height check uses the height at the start of the move.
-                        CollideWithEntity(ref colTest, ref col, Position, dyn);
+                        CollideWithEntity(ref colTest, ref col, currentPos, dyn);
                     }
 
                     if (col)
@@ -603,7 +601,7 @@ namespace DoomCottage
                     if (collision)
                     {
                         Dynamic dyn = Objects.GetAtPoint(currentPos, objectToIgnore, CollidesWith);
-                        CollideWithEntity(ref colTest, ref col, Position, dyn);
+                        CollideWithEntity(ref colTest, ref col, currentPos, dyn);
                     }
 
                     if (col)
@@ -624,7 +622,7 @@ namespace DoomCottage
                     if (collision)
                     {
                         Dynamic dyn = Objects.GetAtPoint(currentPos, objectToIgnore, CollidesWith);
-                        CollideWithEntity(ref colTest, ref col, Position, dyn);
+                        CollideWithEntity(ref colTest, ref col, currentPos, dyn);
                     }
 
                     if (col)
@@ -643,7 +641,7 @@ namespace DoomCottage
                     if (collision)
                     {
                         Dynamic dyn = Objects.GetAtPoint(currentPos, objectToIgnore, CollidesWith);
-                        CollideWithEntity(ref colTest, ref col, Position, dyn);
+                        CollideWithEntity(ref colTest, ref col, currentPos, dyn);
                     }
 
                     if (col)

@@ -219,9 +219,9 @@ namespace DoomCottage
             Int64 diffy = worldY - DoomCottageGame.Player.Y;
             Int64 distsq = (diffx * diffx) + (diffy * diffy);
 
-            volume = 0.0f;
-            // A zero distance skips this block and leaves the volume at 0, so a sound right on the
-            // player's position is silent.
+            volume = 3000.0f;
+            // A zero distance skips this block and keeps the loudest volume, as for any sound
+            // nearer than 3.25 units.
             if (distsq > 0)
             {
                 float dist = (float)Math.Sqrt(distsq);
@@ -237,23 +237,20 @@ namespace DoomCottage
                 pan = -1.0f;
             leftPan = 255;
             rightPan = 255;
-            // For a source to the right, the left side drops to 64 and both sides scale by (1 -
-            // pan). At pan 0.5 that gives left 32 and right 127.5, so the near side also gets
-            // quieter as the offset grows.
+            // For a source to the right, the left side drops to 64 and scales by (1 - pan). At
+            // pan 0.5 that gives left 32 while the near right side stays at 255.
             if (pan > 0)
             {
                 leftPan = 64;
                 leftPan *= (1.0f - pan);
-                rightPan *= (1.0f - pan);
 
             }
             // This mirrors the right-hand case: at pan -0.5 the right side is 32 and the left is
-            // 127.5.
+            // 255.
             if (pan < 0)
             {
                 rightPan = 64;
                 rightPan *= (1.0f + pan);
-                leftPan *= (1.0f + pan);
             }
         }
 

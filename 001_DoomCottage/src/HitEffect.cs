@@ -59,10 +59,7 @@ namespace DoomCottage
 
             this.Active = true;
 
-            if (Program.Rand.NextDouble() > 0.5)
-            {
-                mFlipX = true;
-            }
+            mFlipX = Program.Rand.NextDouble() > 0.5;
         }
 
         public override void Update(float TimeInterval)

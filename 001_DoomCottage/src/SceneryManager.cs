@@ -129,7 +129,7 @@ namespace DoomCottage
             // gradually alpha in/ out things to make infornt doors smoother and less jarring
             int count = mScenery.Count / 10;
 
-            if (count == 0)
+            if (count == 0 && mScenery.Count > 0)
             {
                 count = 1;
             }
@@ -137,7 +137,7 @@ namespace DoomCottage
             for (int i = 0; i < count; ++i)
             {
                 // The index wraps here rather than after incrementing, so it stays valid if the
-                // list has shrunk. An empty list would fail at the index below.
+                // list has shrunk. An empty list runs no pass at all.
                 if (mSceneryAlphaUpdateCounter >= mScenery.Count)
                 {
                     mSceneryAlphaUpdateCounter = 0;
