@@ -42,6 +42,8 @@ namespace Tests
                     Assert.Equal(12, font.GetStringWidthNoFormatting("{cff0000}b\nab"));
                     // In a 30 pixel box "ab " (20) leaves no room for another "ab" (12): three lines.
                     Assert.Equal(new Point(20, 20), font.PrintString("ab ab ab", new Rectangle(0, 0, 30, 100), new Point(0, 0), Color.White));
+                    // A word's newlines move down a line each; the next word follows its tail "b".
+                    Assert.Equal(new Point(35, 20), font.PrintString("a\n\nb ab", new Rectangle(0, 0, 100, 100), new Point(0, 0), Color.White));
                     Assert.Throws<Exception>(() => font.GetStringWidth("abc"));
                 }
             });

@@ -383,8 +383,6 @@ namespace Jalromex.Drawing
 
             while (!done)
             {
-                bool justReturned = false;
-
                 words = "";
 
                 if (i >= text.Length)
@@ -422,13 +420,11 @@ namespace Jalromex.Drawing
                 Point printSize = PrintString(words, x, y, color, dropShadow, zoom);
                 x += printSize.X;
 
-                // The word contained a newline, so the next word starts a fresh line and no space
-                // is added.
+                // The word contained newlines; its tail ends on the last of them, so the next
+                // word follows it there.
                 if (printSize.Y > 0)
                 {
-                    x = box.Left;
-                    y += (int)(LineHeight * zoom);
-                    justReturned = true;
+                    y += printSize.Y;
                 }
 
                 if (i < text.Length)
@@ -436,7 +432,7 @@ namespace Jalromex.Drawing
                     i++;
                 }
 
-                if (x < box.Right && !justReturned)
+                if (x < box.Right)
                 {
                     printSize = PrintString(" ", x, y, color, dropShadow, zoom);
                     x += printSize.X;
@@ -630,12 +626,12 @@ namespace Jalromex.Drawing
         {
             int Index = inputIndex;
             int jitterAmmount;
-            char ch = text[Index];
 
             if (Index >= text.Length)
             {
                 throw new Exception("Badly formatted string");
             }
+            char ch = text[Index];
 
             switch (ch)
             {
@@ -677,9 +673,8 @@ namespace Jalromex.Drawing
 
             jitterAmount = int.Parse(result[0]);
 
-            // Advances one character only, so jitter amounts must be a single digit for the
-            // closing brace to be skipped.
-            return inputIndex + 1;
+            // Advances past the digits, to the closing brace.
+            return inputIndex + result[0].Length;
         }
 
         private int ReadColour(string text, int inputIndex, out Color colour)
