@@ -28,16 +28,16 @@ namespace Tests
         {
             using (new WorkDir())
             {
-                WorkDir.WriteBmp("tex.bmp", 4, 4);
+                WorkDir.WriteBmp("Tex.bmp", 4, 4);
                 Animation saved = MakeAnimation(40, 70);
-                saved.LoadTexture("tex.bmp");
+                saved.LoadTexture("Tex.bmp");
                 saved.SetLooping(true);
                 saved.Save("anim");
 
                 Animation loaded = new Animation();
                 loaded.Load("anim");
 
-                Assert.Equal("tex.bmp", loaded.GetTextureName());
+                Assert.Equal("Tex.bmp", loaded.GetTextureName());
                 Assert.True(loaded.IsLooping());
                 Assert.Equal(2, loaded.GetNumFrames());
                 for (int i = 0; i < 2; i++)

@@ -33,12 +33,12 @@ namespace Jalromex.Filing
 
 		public Surface Load(string filename)
 		{
-			// Keys and the loaded path are lower-cased, so names differing only in case share one
-			// entry.
+			// Keys are lower-cased, so names differing only in case share one entry; the file is
+			// opened under the name given.
 			string lower = filename.ToLower();
 			if (!mSurfaces.ContainsKey(lower))
 			{
-				Surface surface = new Surface(lower);
+				Surface surface = new Surface(filename);
 				mSurfaces.Add(lower, surface);
 			}
 
