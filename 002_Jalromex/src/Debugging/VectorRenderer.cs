@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.Runtime.InteropServices;
 
 using Tao.OpenGl;
 
@@ -156,10 +157,15 @@ namespace Jalromex.Debugging
             Gl.glEnableClientState(Gl.GL_VERTEX_ARRAY);
             Gl.glEnableClientState(Gl.GL_COLOR_ARRAY);
 
-            Gl.glVertexPointer(2, Gl.GL_FLOAT, 0, mVerts);
-            Gl.glColorPointer(4, Gl.GL_FLOAT, 0, mColours);
+            // The arrays stay pinned until the draw has read them.
+            GCHandle verts = GCHandle.Alloc(mVerts, GCHandleType.Pinned);
+            GCHandle colours = GCHandle.Alloc(mColours, GCHandleType.Pinned);
+            Gl.glVertexPointer(2, Gl.GL_FLOAT, 0, verts.AddrOfPinnedObject());
+            Gl.glColorPointer(4, Gl.GL_FLOAT, 0, colours.AddrOfPinnedObject());
 
             Gl.glDrawArrays(Gl.GL_LINES, 0, mNumVerts);
+            verts.Free();
+            colours.Free();
 
             Gl.glDisableClientState(Gl.GL_VERTEX_ARRAY);
             Gl.glDisableClientState(Gl.GL_COLOR_ARRAY);

@@ -180,12 +180,18 @@ namespace Jalromex.Drawing
                     Gl.glEnableClientState(Gl.GL_COLOR_ARRAY);
 
                     // Stride 0 relies on the structs being tightly packed floats: 3 per vertex, 2
-                    // per texcoord, 4 per colour.
-                    Gl.glVertexPointer(3, Gl.GL_FLOAT, 0, mVerts);
-                    Gl.glTexCoordPointer(2, Gl.GL_FLOAT, 0, mTexCoords);
-                    Gl.glColorPointer(4, Gl.GL_FLOAT, 0, mColours);
+                    // per texcoord, 4 per colour. The arrays stay pinned until the draw has read them.
+                    GCHandle verts = GCHandle.Alloc(mVerts, GCHandleType.Pinned);
+                    GCHandle texCoords = GCHandle.Alloc(mTexCoords, GCHandleType.Pinned);
+                    GCHandle colours = GCHandle.Alloc(mColours, GCHandleType.Pinned);
+                    Gl.glVertexPointer(3, Gl.GL_FLOAT, 0, verts.AddrOfPinnedObject());
+                    Gl.glTexCoordPointer(2, Gl.GL_FLOAT, 0, texCoords.AddrOfPinnedObject());
+                    Gl.glColorPointer(4, Gl.GL_FLOAT, 0, colours.AddrOfPinnedObject());
 
                     Gl.glDrawArrays(Gl.GL_QUADS, 0, mVertexCounter);
+                    verts.Free();
+                    texCoords.Free();
+                    colours.Free();
 
                     Gl.glDisableClientState(Gl.GL_VERTEX_ARRAY);
                     Gl.glDisableClientState(Gl.GL_TEXTURE_COORD_ARRAY);

@@ -45,8 +45,7 @@ namespace Jalromex.Drawing
 
         public override void Refresh(Surface surface, bool flipSurface)
         {
-            // Passes the base isFlipped field through rather than the flipSurface argument.
-            base.Refresh(surface, isFlipped);
+            base.Refresh(surface, flipSurface);
 
             // Converts pixels to the 0-1 texture range, e.g. with a 256-wide texture, pixel 64
             // becomes 0.25.
