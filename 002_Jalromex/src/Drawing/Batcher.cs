@@ -36,8 +36,7 @@ namespace Jalromex.Drawing
 
         public void Preload(string textureFilename)
         {
-            string texture = textureFilename.ToLower();
-            CreateBlitterCheck(texture);
+            CreateBlitterCheck(textureFilename);
         }
 
         /// <summary>
@@ -47,7 +46,7 @@ namespace Jalromex.Drawing
             float zoom, bool flipx, bool flipy, int rotations)
         {
             string texture = textureFilename.ToLower();
-            CreateBlitterCheck(texture);
+            CreateBlitterCheck(textureFilename);
 
             Blitter b = mBlitters[texture];
             b.Draw(sourceRect, destRect, color, zoom, flipx, flipy, rotations);
@@ -58,7 +57,7 @@ namespace Jalromex.Drawing
             string texture = textureFilename.ToLower();
             if (mBlitters.ContainsKey(texture) == false)
             {
-                mBlitters.Add(texture, new Blitter(texture));
+                mBlitters.Add(texture, new Blitter(textureFilename));
             }
         }
 
