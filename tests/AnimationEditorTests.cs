@@ -161,6 +161,7 @@ namespace Tests
                     Button(AnimationEditor.ButtonID.CreateUtilityBox);
                     Click(232, 48);
                     Drag(410, 290, 430, 320);
+                    Click(176, 48); // picks box 0, and leaves it empty
                     Button(AnimationEditor.ButtonID.CreateUtilityBox);
 
                     Button(AnimationEditor.ButtonID.CreateMovement);

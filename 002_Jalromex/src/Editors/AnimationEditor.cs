@@ -95,8 +95,8 @@ namespace Jalromex.Editors
 			mAnimation = new Animation();
 			mAnimation.AddFrame( new Frame() );
 			mFont = new BitmapFont( "resources/fonts/debugfont.fnt" );
-			mTooltipBox = new GraphicBox( "Resources/bitmaps/ui/raisedbox.png", 3 );
-			mDragBox = new GraphicBox( "Resources/bitmaps/ui/lineborder.png", 2 );
+			mTooltipBox = new GraphicBox( "resources/bitmaps/ui/raisedbox.png", 3 );
+			mDragBox = new GraphicBox( "resources/bitmaps/ui/lineborder.png", 2 );
 		}
 		/**************************************************************************************************************
 		 *	Update()
@@ -106,9 +106,9 @@ namespace Jalromex.Editors
 			mKeys.Update();
 			mMouse.Update();
 			
-			// The debounce flag is cleared here, before OnButtonUpdate runs, so a set made in
-			// OnButtonUpdate only holds for the rest of that same tick.
-			if ( Mouse.IsButtonPressed( MouseButton.PrimaryButton ) )
+			// The debounce flag is cleared once the button is up, so a palette click starts no
+			// drag while it is held.
+			if ( !Mouse.IsButtonPressed( MouseButton.PrimaryButton ) )
 			{
 				mDebounceMouseLButton = false;
 			}
@@ -222,7 +222,7 @@ namespace Jalromex.Editors
 							xx += mZoom;
 						}
 						xx = textureRect.X;
-						for ( int i = 0; i < mTexture.Surface.Width; i++ )
+						for ( int i = 0; i < mTexture.Surface.Height; i++ )
 						{
 							darkAmount = medDarkAmount;
 							if ( i % 8 == 0 )
@@ -233,6 +233,8 @@ namespace Jalromex.Editors
 							{
 								darkAmount += medDarkAmount;
 							}
+							VectorRenderer.DrawLine( xx, yy, xx + textureRect.Width, yy,
+															 Color.FromArgb( darkAmount, 128, 128, 0 ) );
 							yy += mZoom;
 						}
 					
