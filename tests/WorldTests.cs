@@ -118,6 +118,13 @@ namespace Tests
                 actions.Undo();
                 actions.AddAction(new MapEditorActionModifyTile(level, 0, 0, 0, painted));
                 Assert.Equal(0, actions.NumRedoOperations);
+
+                // A resize undone, redone and undone again gives the 2x2 layer back.
+                actions.AddAction(new MapEditorActionResizeLayer(level, 0, 1, 1));
+                actions.Undo();
+                actions.Redo();
+                actions.Undo();
+                Assert.Equal(2, level.Grid.Layer(0).Width);
             });
         }
     }

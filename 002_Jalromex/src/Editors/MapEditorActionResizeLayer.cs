@@ -29,8 +29,9 @@ namespace Jalromex.Editors
 
         public override void Undo()
         {
-            // Undo puts the saved duplicate object itself back in place, not a new copy of it.
-            Level.Grid.SetLayer(mLayerIndex, mCopyOfOldLayer);
+            // Undo puts a new copy of the saved duplicate in place, so a redo cannot resize the
+            // saved one.
+            Level.Grid.SetLayer(mLayerIndex, mCopyOfOldLayer.Duplicate());
         }
 
         public override void Redo()
