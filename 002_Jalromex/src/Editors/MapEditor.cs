@@ -874,7 +874,7 @@ namespace Jalromex.Editors
 			{
 				if(mActionManager.OperationPending && mSelectedEntity != null)
 				{
-					if(mClickX != MouseWorldX || mClickY != MouseWorldY)
+					if(mClickX != MouseWorldX + mPaintGridX || mClickY != MouseWorldY + mPaintGridY)
 					{
 						// The entity is put back at its start before the move action runs. This
 						// way the action records the original position, and undo returns the

@@ -87,7 +87,7 @@ namespace Jalromex.Editors
                 {
                     offSetX = 4;
                     offSetY += maxHeight;
-                    maxHeight = 0;
+                    maxHeight = e_r.Height;
                     e.X = r.X + offSetX + e.Box().Width;
                     e.Y = r.Y + offSetY + e.Box().Height;
                     e_r = e.Box();

@@ -118,7 +118,7 @@ namespace Jalromex.Editors
                         {
                             if (i == mLevel.Grid.NumLayers - 1)
                             {
-                                drawCollision = true;
+                                drawCollision = mMapEditor != null && mMapEditor.DrawCollision;
                             }
                             else
                             {
