@@ -95,8 +95,8 @@ namespace Jalromex.UI.Legacy
                 mDirectoryList = new string[1] ;
                 mDirectoryList[0] = "ERROR" ;
 
-                // Display and file arrays are the same object here. The entry is red, so neither
-                // the folder colour nor a click on it opens a folder.
+                // Display and file arrays are the same object here. The entry is red, so a click
+                // on it neither opens a folder nor chooses a file.
                 mDisplayList = mFileList ;
 
                 mDisplayListColors = new Color[1] ;
@@ -141,39 +141,53 @@ namespace Jalromex.UI.Legacy
                                 mDebounce = true ;
 
                                 // Entries drawn in YellowGreen are folders. The colour is the only
-                                // thing that marks an entry as a folder or a file.
+                                // thing that marks an entry as a folder or a file. Row i shows
+                                // entry i of the list from the scroll offset on, as
+                                // BuildDisplayList counts it, and its text may be shortened.
                                 if ( mDisplayListColors[i] == Color.YellowGreen )
                                 {
-                                    if ( mDisplayList[i] == ("..\\") )
+                                    // A folder that cannot be read leaves the list where it was,
+                                    // with the error as its title.
+                                    string shownPath = mPath ;
+                                    try
                                     {
-                                        // Going up from a single-level path leads to the data
-                                        // folder root, shown as the empty path.
-                                        if ( !mPath.Contains("/") )
+                                        if ( mDisplayList[i] == ("..\\") )
                                         {
-                                            mPath = "" ;
+                                            // Going up from a single-level path leads to the data
+                                            // folder root, shown as ".", since an empty path names
+                                            // no folder.
+                                            if ( !mPath.Contains("/") )
+                                            {
+                                                mPath = "." ;
+                                            }
+                                            else
+                                            {
+                                                mPath = mPath.Substring( 0, mPath.LastIndexOf('/') ) ;
+                                            }
+
+                                            Populate( mPath, mMask ) ;
                                         }
                                         else
                                         {
-                                            mPath = mPath.Substring( 0, mPath.LastIndexOf('/') ) ;
+                                            // Folder names keep their leading slash from Populate,
+                                            // so appending one gives "a" + "/b" = "a/b".
+                                            mPath += mDirectoryList[ mScrollBarY.ScrollY / mListSpacing + i ] ;
+                                            Populate( mPath, mMask ) ;
                                         }
-
-                                        Populate( mPath, mMask ) ;
                                     }
-                                    else
+                                    catch ( Exception e )
                                     {
-                                        // Folder names keep their leading slash from Populate,
-                                        // so appending one gives "a" + "/b" = "a/b".
-                                        mPath += mDisplayList[i] ;
-                                        Populate( mPath, mMask ) ;
+                                        mPath  = shownPath ;
+                                        mTitle = "ERROR: " + e.Message ;
                                     }
 
-                                    // Populate has just rebuilt mDisplayList, so the loop stops
+                                    // Populate may have just rebuilt mDisplayList, so the loop stops
                                     // instead of testing the new rows against this click.
                                     break ;
                                 }
-                                else
+                                else if ( mDisplayListColors[i] == Color.White )
                                 {
-                                    mResult = mDisplayList[i] ;
+                                    mResult = mFileList[ mScrollBarY.ScrollY / mListSpacing + i - mDirectoryList.Length ] ;
                                 }
                             }
                         }
@@ -261,7 +275,7 @@ namespace Jalromex.UI.Legacy
             }
             
             // Be able to go up a level
-            if ( path.Length > 1 )
+            if ( path != "" && path != "." )
             {
                 mDirectoryList    = new string[results.Length + 1] ;
   
@@ -281,12 +295,13 @@ namespace Jalromex.UI.Legacy
             mTitle = String.Format( "Index of {0}:", path ) ;
 
 
+            // The scrollable height covers every entry, folders and files, at one row spacing
+            // each. It is set first, so that the display list starts at the scroll offset that
+            // the bar keeps for the new entries.
+            mScrollBarY.SetDataHeight( ( mFileList.Length + mDirectoryList.Length ) * mListSpacing ) ;
+
             // Build the display list
             BuildDisplayList() ;
-
-            // The scrollable height covers every entry, folders and files, at one row spacing
-            // each.
-            mScrollBarY.SetDataHeight( ( mFileList.Length + mDirectoryList.Length ) * mListSpacing ) ;
         }
 
         /// <summary>
