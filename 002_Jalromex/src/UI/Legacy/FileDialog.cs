@@ -7,7 +7,7 @@ using SdlDotNet.Graphics.Primitives ;
 namespace Jalromex.UI.Legacy
 {
     /// <summary>
-    /// File list paired with a text entry box. Clicking any entry copies its text into the box.
+    /// File list paired with a text entry box. Clicking a file copies its name into the box.
     /// </summary>
     public class FileDialog : FileList
     {
@@ -23,9 +23,8 @@ namespace Jalromex.UI.Legacy
 
             if ( mSelected != -1 )
             {
-                // The text is the displayed text, which may be shortened with "...", and folder
-                // entries keep their leading slash.
-                mTextEntryDialog.Result = mDisplayList[mSelected] ;
+                // The text is the chosen file's whole name; opening a folder empties the box.
+                mTextEntryDialog.Result = mResult ;
             }
         }
 
