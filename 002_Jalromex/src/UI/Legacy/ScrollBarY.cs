@@ -95,13 +95,18 @@ namespace Jalromex.UI.Legacy
         mPrevMouseY = Mouse.MousePosition.Y;
         mouseX = Mouse.MousePosition.X;
         mouseY = Mouse.MousePosition.Y;
+        // Each press of an end button moves the thumb 10 pixels, within the track.
         if (RectContains(mUpButtonRect, mouseX, mouseY))
         {
           mUpPressed = true;
+          mScrolled = mYPos > 0;
+          mYPos = System.Math.Max(mYPos - 10, 0);
         }
         if (RectContains(mDownButtonRect, mouseX, mouseY))
         {
           mDownPressed = true;
+          mScrolled = mYPos < mScrollBarRegionHeight - mScrollButtonSize;
+          mYPos = System.Math.Min(mYPos + 10, mScrollBarRegionHeight - mScrollButtonSize);
         }
         if (RectContains(mScrollerButtonRect, mouseX, mouseY))
         {
