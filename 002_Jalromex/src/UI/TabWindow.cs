@@ -68,6 +68,7 @@ namespace Jalromex.UI
         }
         /// <summary>
         /// Unlike the setter, selecting here stores the raw insert position without clamping.
+        /// Otherwise the selected tab stays selected, moved along by the insert.
         /// </summary>
         public void InsertTab(TabPane pane, int at, bool selectMe)
         {
@@ -76,6 +77,10 @@ namespace Jalromex.UI
             if (selectMe)
             {
                 mSelectedTab = at;
+            }
+            else if (at <= mSelectedTab)
+            {
+                mSelectedTab++;
             }
         }
 
@@ -145,7 +150,8 @@ namespace Jalromex.UI
                     }
                 }
 
-                if (mTabPanes[mSelectedTab] != null)
+                // Draw may come before Update has brought the selection back into range.
+                if (mSelectedTab >= 0 && mSelectedTab < mTabPanes.Count && mTabPanes[mSelectedTab] != null)
                 {
                     mTabPanes[mSelectedTab].Draw(location, color);
                 }
