@@ -82,14 +82,14 @@ namespace Jalromex.UI
         }
 
         /// <summary>
-        /// Children are positioned from WorldPosition as it was before this call, so they lag one
-        /// call behind when the container moves.
+        /// Children are positioned from this container's new world position, the location plus its
+        /// local offset.
         /// </summary>
         public override void UpdateWorldPos(Point location)
         {
             foreach (Widget w in mWidgets)
             {
-                w.UpdateWorldPos(WorldPosition);
+                w.UpdateWorldPos(GetRelativePos(location));
             }
             base.UpdateWorldPos(location);
         }
