@@ -63,19 +63,20 @@ namespace Jalromex.UI
             }
 
             Rectangle childRect = GetRelativeRect(location);
-            // BaseWindowImage is used here without a null check, unlike the block above.
-            childRect.X += Manager.BaseWindowImage.Border;
-            childRect.Y += Manager.BaseWindowImage.Border;
-            childRect.Width -= 2 * Manager.BaseWindowImage.Border;
-            childRect.Height -= 2 * Manager.BaseWindowImage.Border;
+            // Without a window image there is no border to keep the title and children inside.
+            int border = Manager.BaseWindowImage != null ? Manager.BaseWindowImage.Border : 0;
+            childRect.X += border;
+            childRect.Y += border;
+            childRect.Width -= 2 * border;
+            childRect.Height -= 2 * border;
             // Clips the title and the children to the area inside the border.
             StartMask(childRect);
 
             string title = Title;
             if (title != null)
             {
-                title = Manager.ShrinkTitle(title, Width - Manager.BaseWindowImage.Border * 2);
-                Manager.Font.PrintString(title, LocalPosition.X + location.X + Manager.BaseWindowImage.Border, LocalPosition.Y + location.Y + Manager.BaseWindowImage.Border, color, true);
+                title = Manager.ShrinkTitle(title, Width - border * 2);
+                Manager.Font.PrintString(title, LocalPosition.X + location.X + border, LocalPosition.Y + location.Y + border, color, true);
             }
 
             DrawChildren(location, color);
