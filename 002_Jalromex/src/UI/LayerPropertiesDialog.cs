@@ -86,8 +86,8 @@ namespace Jalromex.UI
     {
       if (message == MessageType.Close)
       {
-        // If either entry does not parse as an integer, parsing throws and the catch swallows it,
-        // so no message is sent and the dialog stays open.
+        // If either entry does not parse as an integer, parsing throws and the catches swallow
+        // it, so no message is sent and the dialog stays open.
         try
         {
           Size newLayerSize = new Size(
@@ -98,7 +98,8 @@ namespace Jalromex.UI
           Manager.SendMessage(this, null, MessageType.User, 5, mData.LayerIndex, newLayerSize);
           Manager.RemoveWindow(this);
         }
-        catch { }
+        catch (System.FormatException) { }
+        catch (System.OverflowException) { }
         return true;
       }
       return base.ReceiveMessage(SourceWidget, message, data1, data2, dataObject);
