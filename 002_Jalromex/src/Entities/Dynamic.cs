@@ -1047,7 +1047,7 @@ namespace Jalromex.Entities
                 // set new position
                 NewPosition = TestPosition;
                 OldBox = TestBox;
-                OldBoxTiles = NewBoxTiles;
+                OldBoxTiles = Layer.WorldToTile(TestBox);
 
                 MovementUnits--;
             }
