@@ -49,13 +49,14 @@ namespace Jalromex.Entities
         public virtual void UpdateDynamicCollision(float TimeInterval)
         {
             // Tests each pair once. Two objects count only if each one's flags match the other's
-            // CollidesWith.
+            // CollidesWith. Every flag is cleared before the pairs are tested.
+            foreach (Dynamic obj in mObjects)
+            {
+                obj.Intersecting = false;
+            }
             for (int c1 = 0; c1 < mObjects.Count - 1; c1++)
             {
                 Dynamic a = mObjects[c1];
-                // Only the outer object is cleared here. The last object in the list is never
-                // cleared by this loop.
-                a.Intersecting = false;
                 if (a.Active)
                 {
                     for (int c2 = c1 + 1; c2 < mObjects.Count; c2++)
