@@ -109,10 +109,10 @@ namespace Jalromex.World
             // Move towards target
             Vector towards = Target - mPosition;
 
-            // Frame count at 60 fps, so the easing is scaled to elapsed time. At 1/60 s, 0.8^1 =
-            // 0.8 of the gap is closed; at 1/30 s, 0.8^2 = 0.64.
+            // Frame count at 60 fps, so the easing is scaled to elapsed time. At 1/60 s, 1 - 0.2^1 =
+            // 0.8 of the gap is closed; at 1/30 s, 1 - 0.2^2 = 0.96.
             float perFrame = 60f * TimeInterval;
-            float proportion = (float)Math.Pow(0.8f, perFrame);
+            float proportion = 1f - (float)Math.Pow(0.2f, perFrame);
 
             towards *= proportion;
 
