@@ -189,16 +189,12 @@ namespace Jalromex.World
             return false;
         }
 
-        /// <summary>
-        /// This uses strict greater-than-zero, unlike the integer overload, so a position exactly
-        /// at X or Y = 0 counts as outside.
-        /// </summary>
         public bool IsInGridWorld(PointF position, int layer)
         { //works off of floating point PIXEL cooridnates
 
-            if (position.X > 0 && position.X < Layer(layer).Width *
+            if (position.X >= 0 && position.X < Layer(layer).Width *
                 Layer(layer).TileSet.TileWidth &&
-                position.Y > 0 && position.Y < Layer(layer).Height *
+                position.Y >= 0 && position.Y < Layer(layer).Height *
                 Layer(layer).TileSet.TileHeight)
                 return true;
 
@@ -257,13 +253,14 @@ namespace Jalromex.World
         }
 
         /// <summary>
-        /// Right and Bottom here are one past the last pixel, and the loops run inclusive, so a
-        /// rect ending exactly on a tile edge also tests the next tile. Example: x 0..32 with width
-        /// 32 and tile width 32 checks columns 0 and 1.
+        /// Right and Bottom are one past the last pixel, so the tiles are taken from a rect one
+        /// pixel smaller and the loops run inclusive. Example: x 0..32 with width 32 and tile
+        /// width 32 checks column 0 only.
         /// </summary>
         public bool IsSolidWorld(Rectangle collisionRect, int layer)
         {
-            Rectangle grid = WorldToTile(collisionRect, layer);
+            Rectangle grid = WorldToTile(new Rectangle(collisionRect.X, collisionRect.Y,
+                collisionRect.Width - 1, collisionRect.Height - 1), layer);
 
             for (int y = grid.Top; y <= grid.Bottom; y++)
             {
@@ -319,13 +316,17 @@ namespace Jalromex.World
         }
 
         /// <summary>
-        /// Only this grid's layer count and sizes drive the loops, so extra layers or larger sizes
-        /// in testGrid are not compared.
+        /// Grids with a different layer count or layer sizes are not equal.
         /// </summary>
         public bool IsEqualTo(LevelGrid testGrid)
         {
+            if (testGrid.NumLayers != mLayers.Count)
+                return false;
             for (int layer = 0; layer < mLayers.Count; layer++)
             {
+                if (testGrid.Layer(layer).Width != Layer(layer).Width ||
+                    testGrid.Layer(layer).Height != Layer(layer).Height)
+                    return false;
                 for (int y = 0; y < Layer(layer).Height; y++)
                 {
                     for (int x = 0; x < Layer(layer).Width; x++)
