@@ -25,9 +25,9 @@ namespace Jalromex.World
         private YSortEntity mYSortEntity = new YSortEntity();
 
         /// <summary>
-        /// Orders entities by Position.Y so that lower entities draw later. It never returns 0 for
-        /// two distinct entities, even at equal Y, so the order of equal-Y entities is unspecified
-        /// and may change between sorts. Null entries sort first.
+        /// Orders entities by Position.Y so that lower entities draw later. Entities at equal Y
+        /// compare equal, so their order is unspecified and may change between sorts. Null entries
+        /// sort first.
         /// </summary>
         private class YSortEntity : IComparer<Entity>
         {
@@ -46,7 +46,7 @@ namespace Jalromex.World
                     return 1;
                 }
                 Vector other = y.Position;
-                return ((other.Y < x.Position.Y) ? 1 : -1);
+                return x.Position.Y.CompareTo(other.Y);
             }
         }
 
@@ -420,14 +420,13 @@ namespace Jalromex.World
         }
 
         /// <summary>
-        /// Unlike GetTile, this reports coordinates off the grid instead of clamping them. Float
-        /// division makes -1 map to -0.0625, which truncates to 0, so pixels just left of or above
-        /// the origin count as in bounds.
+        /// Unlike GetTile, this reports coordinates off the grid instead of clamping them. The
+        /// division rounds down, so pixels just left of or above the origin map to tile -1.
         /// </summary>
         public bool IsOutOfBounds(Point point)
         {
-            int tileX = (int)((float)point.X / (float)TileSet.TileWidth);
-            int tileY = (int)((float)point.Y / (float)TileSet.TileHeight);
+            int tileX = (int)Math.Floor((float)point.X / (float)TileSet.TileWidth);
+            int tileY = (int)Math.Floor((float)point.Y / (float)TileSet.TileHeight);
 
             if (tileX < 0) return true;
             if (tileY < 0) return true;
@@ -624,20 +623,18 @@ namespace Jalromex.World
         /// Tiles are read in row-major order to match Save: x runs across a row and wraps to the
         /// next y. More tile elements than width*height overflow the grid and throw.
         /// GetElementsByTagName searches all descendants, so tile or entity elements nested
-        /// anywhere under the layer are counted. Entities are loaded only when parent is given; a
-        /// null result from CreateEntitySetId is skipped.
+        /// anywhere under the layer are counted. Entities are loaded only when parent is given, and
+        /// then replace the layer's entities; a null result from CreateEntitySetId is skipped.
         /// </summary>
         public void Load(XmlElement LayerNode, Level parent)
         {
-            mWidth = int.Parse(LayerNode.GetAttribute("width"));
-            mHeight = int.Parse(LayerNode.GetAttribute("height"));
+            int width = int.Parse(LayerNode.GetAttribute("width"));
+            int height = int.Parse(LayerNode.GetAttribute("height"));
 
             mTileSetName = LayerNode.GetAttribute("tileset");
 
-            // SetSize sees a mGrid that is non-null on reload, but since mWidth and mHeight were
-            // already overwritten with the new size, the copy loop indexes the old grid with the
-            // new size and can go out of range when the layer grows.
-            this.SetSize(mWidth, mHeight);
+            // SetSize sets mWidth and mHeight after copying from the old grid at its old size.
+            this.SetSize(width, height);
 
             int x = 0;
             int y = 0;
@@ -657,6 +654,7 @@ namespace Jalromex.World
             {
                 string attrib;
 
+                mEntities.Clear();
                 XmlNodeList EntityNodes = LayerNode.GetElementsByTagName("entity");
                 foreach (XmlElement EntityNode in EntityNodes)
                 {
@@ -1041,11 +1039,11 @@ namespace Jalromex.World
         /// <param name="DrawSolids">Draw over solid tiles in red to mark them as red?</param>
         public void Draw(Surface destinationSurface, Rectangle screenRect, Point worldOriginInScreenSpace, float zoom, Color color, bool DrawSolids)
         {
-            // The mask is started before the early returns, so a missing or uninitialised tileset
-            // returns with depth testing still enabled and CloseMask never runs.
-            this.StartMask(screenRect);
+            // A missing or uninitialised tileset returns before the mask is started, so no depth
+            // test is left on without CloseMask.
             if (mTileSet == null) return;
             if (!mTileSet.Initialised) return;
+            this.StartMask(screenRect);
 
             mTileSet.Sprite.Check();
             // Display lists are compiled here only when vertex arrays are unavailable. With vertex
@@ -1233,18 +1231,18 @@ namespace Jalromex.World
         }
 
         /// <summary>
-        /// Marks the lists as generated before building them. When VBOs are supported, only buffer
-        /// names are created and no list is compiled, yet DrawDisplayList still calls ListID, which
-        /// stays -1 in that case.
+        /// Marks the lists as generated before building them. When VBOs are supported, buffer
+        /// names are created once; the display lists that DrawDisplayList calls are compiled
+        /// either way.
         /// </summary>
         private void DrawInit(Surface destinationSurface, Color color)
         {
             mDisplayList.Generated = true;
-            if (mDisplayList.SupportVertexBufferObjects)
+            if (mDisplayList.SupportVertexBufferObjects && mDisplayList.VBOIDs[0] == 0)
             {
                 Gl.glGenBuffersARB(2, mDisplayList.VBOIDs);
             }
-            else if (mDisplayList.SupportDisplayLists)
+            if (mDisplayList.SupportDisplayLists)
             {
                 // Existing lists are deleted before new ones are generated, so repeated SetAltered
                 // calls do not leak list names.
