@@ -1,8 +1,11 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Xml;
 using Jalromex.Editors;
+using Jalromex.Entities;
 using Jalromex.World;
+using SdlDotNet.Core;
 using Xunit;
 
 namespace Tests
@@ -118,6 +121,110 @@ namespace Tests
                 actions.Undo();
                 actions.AddAction(new MapEditorActionModifyTile(level, 0, 0, 0, painted));
                 Assert.Equal(0, actions.NumRedoOperations);
+            });
+        }
+
+        [Fact]
+        public void BoxesStopAtSolidTilesAndRectsTestOnlyTheTilesTheyCover()
+        {
+            mDisplay.Run(() =>
+            {
+                using (new WorkDir())
+                {
+                    WorkDir.WriteBmp("tiles.bmp", 32, 16);
+                    Level level = new Level(null);
+                    level.Grid.SetDefaultGridSize(4, 4);
+                    level.Grid.AddNewLayer();
+                    GridLayer layer = level.Grid.Layer(0);
+                    layer.TileSet.CreateFromTexture("tiles.bmp", 16, 16);
+                    for (int x = 0; x < 4; x++)
+                        layer.GetTile(x, 2).mSolid = LevelTile.SolidEdges.All;
+
+                    // A rect that ends on a tile edge does not reach the next tile.
+                    Assert.False(level.Grid.IsSolidWorld(new Rectangle(0, 16, 16, 16), 0));
+                    Assert.True(level.Grid.IsSolidWorld(new Rectangle(0, 17, 16, 16), 0));
+
+                    // Sliding down and right into the solid row stops at its top on every step.
+                    Dynamic box = new Dynamic(0, 0, new EI_Dynamic { mWidth = 8, mHeight = 8 });
+                    box.Position = new Vector(20, 32.5f, 0);
+                    Vector move = new Vector(3, 2.9f, 0);
+                    Assert.Equal(32.5f, box.TestCollision(layer, null, ref move, Dynamic.CollisionTestType.Slide).Y);
+                }
+            });
+        }
+
+        [Fact]
+        public void OverlappingDynamicsAreFlaggedEachUpdate()
+        {
+            mDisplay.Run(() =>
+            {
+                DynamicCollision collision = new DynamicCollision();
+                Dynamic[] objects = new Dynamic[3];
+                for (int i = 0; i < 3; i++)
+                {
+                    objects[i] = new Dynamic(0, i, new EI_Dynamic());
+                    objects[i].Position = new Vector(100, 100, 0);
+                    objects[i].CollisionFlags = objects[i].CollidesWith = CollisionFlags.Dynamic;
+                    collision.AddDynamic(objects[i]);
+                }
+                collision.UpdateDynamicCollision(1 / 60f);
+                objects[2].Position = new Vector(300, 300, 0);
+                collision.UpdateDynamicCollision(1 / 60f);
+
+                Assert.True(objects[0].Intersecting);
+                Assert.True(objects[1].Intersecting);
+                Assert.False(objects[2].Intersecting);
+            });
+        }
+
+        [Fact]
+        public void CameraClosesMoreOfTheGapOnLongerFrames()
+        {
+            Camera2D camera = new Camera2D();
+            camera.Target = new Vector(100, 0, 1);
+            camera.Update(1 / 30f);
+            Assert.Equal(96f, camera.Position.X, 3);
+        }
+
+        [Fact]
+        public void GridsAndLayersKeepTheirSizesWhenReloadedOrCompared()
+        {
+            mDisplay.Run(() =>
+            {
+                GridLayer layer = new GridLayer(null);
+                layer.SetSize(2, 2);
+                XmlDocument doc = new XmlDocument();
+                doc.LoadXml("<layer width=\"3\" height=\"3\" tileset=\"\"/>");
+                layer.Load(doc.DocumentElement, null);
+                Assert.Equal(3, layer.Width);
+
+                LevelGrid one = new LevelGrid(null);
+                one.SetDefaultGridSize(2, 2);
+                one.AddNewLayer();
+                LevelGrid two = new LevelGrid(null);
+                two.SetDefaultGridSize(2, 2);
+                two.AddNewLayer();
+                two.AddNewLayer();
+                LevelGrid big = new LevelGrid(null);
+                big.SetDefaultGridSize(3, 3);
+                big.AddNewLayer();
+                Assert.False(one.IsEqualTo(two));
+                Assert.False(two.IsEqualTo(one));
+                Assert.False(one.IsEqualTo(big));
+            });
+        }
+
+        [Fact]
+        public void EntitiesAtTheSameHeightSortByY()
+        {
+            mDisplay.Run(() =>
+            {
+                GridLayer layer = new GridLayer(null);
+                for (int i = 0; i < 40; i++)
+                    layer.AddEntity(new Entity(0, i, null) { Position = new Vector(i, 100 - i % 3 * 50, 0) });
+                layer.YSortEntities();
+                for (int i = 1; i < 40; i++)
+                    Assert.True(layer.Entities[i - 1].Position.Y <= layer.Entities[i].Position.Y);
             });
         }
     }
