@@ -8,6 +8,7 @@ using Jalromex.Drawing;
 using Jalromex.Entities;
 using Tao.OpenGl;
 using System.Xml;
+using System.Runtime.InteropServices;
 
 namespace Jalromex.World
 {
@@ -1168,12 +1169,19 @@ namespace Jalromex.World
             Gl.glEnableClientState(Gl.GL_TEXTURE_COORD_ARRAY);
             Gl.glEnableClientState(Gl.GL_COLOR_ARRAY);
 
-            Gl.glVertexPointer(3, Gl.GL_FLOAT, 0, mVerts);
-            Gl.glTexCoordPointer(2, Gl.GL_FLOAT, 0, mTexCoords);
-            Gl.glColorPointer(4, Gl.GL_FLOAT, 0, mColours);
+            // The arrays stay pinned until the draw has read them.
+            GCHandle verts = GCHandle.Alloc(mVerts, GCHandleType.Pinned);
+            GCHandle texCoords = GCHandle.Alloc(mTexCoords, GCHandleType.Pinned);
+            GCHandle colours = GCHandle.Alloc(mColours, GCHandleType.Pinned);
+            Gl.glVertexPointer(3, Gl.GL_FLOAT, 0, verts.AddrOfPinnedObject());
+            Gl.glTexCoordPointer(2, Gl.GL_FLOAT, 0, texCoords.AddrOfPinnedObject());
+            Gl.glColorPointer(4, Gl.GL_FLOAT, 0, colours.AddrOfPinnedObject());
 
             // The count is in vertices, not quads: 4 per visible tile.
             Gl.glDrawArrays(Gl.GL_QUADS, 0, mQuadCounter);
+            verts.Free();
+            texCoords.Free();
+            colours.Free();
 
             mQuadCounter = 0;
 
@@ -1218,11 +1226,15 @@ namespace Jalromex.World
             Gl.glEnableClientState(Gl.GL_COLOR_ARRAY);
             Gl.glDisableClientState(Gl.GL_TEXTURE_COORD_ARRAY);
 
-            Gl.glVertexPointer(3, Gl.GL_FLOAT, 0, mVerts);
-            Gl.glColorPointer(4, Gl.GL_FLOAT, 0, mColours);
+            GCHandle verts = GCHandle.Alloc(mVerts, GCHandleType.Pinned);
+            GCHandle colours = GCHandle.Alloc(mColours, GCHandleType.Pinned);
+            Gl.glVertexPointer(3, Gl.GL_FLOAT, 0, verts.AddrOfPinnedObject());
+            Gl.glColorPointer(4, Gl.GL_FLOAT, 0, colours.AddrOfPinnedObject());
 
             // 12 vertices per solid tile, as DrawTileCollisionVertexArray writes them.
             Gl.glDrawArrays(Gl.GL_TRIANGLES, 0, mQuadCounter);
+            verts.Free();
+            colours.Free();
 
             mQuadCounter = 0;
 
