@@ -140,10 +140,13 @@ namespace Jalromex.UI.Legacy
                                 mSelected = i ;
                                 mDebounce = true ;
 
+                                // Row i shows this entry of the folders and files, counted from
+                                // the scroll offset as BuildDisplayList counts it; its text may be
+                                // shortened.
+                                int entry = mScrollBarY.ScrollY / mListSpacing + i ;
+
                                 // Entries drawn in YellowGreen are folders. The colour is the only
-                                // thing that marks an entry as a folder or a file. Row i shows
-                                // entry i of the list from the scroll offset on, as
-                                // BuildDisplayList counts it, and its text may be shortened.
+                                // thing that marks an entry as a folder or a file.
                                 if ( mDisplayListColors[i] == Color.YellowGreen )
                                 {
                                     // A folder that cannot be read leaves the list where it was,
@@ -171,7 +174,7 @@ namespace Jalromex.UI.Legacy
                                         {
                                             // Folder names keep their leading slash from Populate,
                                             // so appending one gives "a" + "/b" = "a/b".
-                                            mPath += mDirectoryList[ mScrollBarY.ScrollY / mListSpacing + i ] ;
+                                            mPath += mDirectoryList[ entry ] ;
                                             Populate( mPath, mMask ) ;
                                         }
                                     }
@@ -187,7 +190,7 @@ namespace Jalromex.UI.Legacy
                                 }
                                 else if ( mDisplayListColors[i] == Color.White )
                                 {
-                                    mResult = mFileList[ mScrollBarY.ScrollY / mListSpacing + i - mDirectoryList.Length ] ;
+                                    mResult = mFileList[ entry - mDirectoryList.Length ] ;
                                 }
                             }
                         }
